@@ -1,0 +1,9 @@
+namespace WDADesktopService.Helpers
+{
+    public enum NotificationTheme
+    {
+        Light,
+        Dark,
+        HighContrast
+    }
+}

@@ -1,0 +1,8 @@
+namespace WDADesktopService.RawInput
+{
+    public struct InputData
+    {
+        public Rawinputheader header;
+        public RawData data;
+    }
+}

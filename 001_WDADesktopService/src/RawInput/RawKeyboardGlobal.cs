@@ -1,0 +1,23 @@
+/*
+ * Sealed keyboard reader that adds nothing to RawKeyboard. The constructor passes the window
+ * handle and the ignore flag unchanged to the base.
+ */
+using Microsoft.WindowsAPICodePack.Win32Native;
+using Microsoft.WirelessDisplay.Win32.HID.TLC;
+using System;
+using Microsoft.WirelessDisplay.SharedLibrary.Logging;
+
+namespace WDADesktopService.RawInput
+{
+    /// <summary>
+    /// interprets WM_INPUT messages for keyboard input
+    /// </summary>
+    public sealed class RawKeyboardGlobal : RawKeyboard
+    {
+        #region Constructors
+        public RawKeyboardGlobal(IntPtr handle, bool ignore) : base(handle, ignore)
+        {
+        }
+        #endregion // Constructors
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace WDADesktopService.RawInput
+{
+    internal struct Rawinputdevicelist
+    {
+        public IntPtr hDevice;
+        public uint dwType;
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.WirelessDisplay.SharedLibrary.Models.Base;
+
+namespace Microsoft.WirelessDisplay.SharedLibrary.Models
+{
+    /// <summary>
+    /// Configuration info base V3
+    /// </summary>
+    public class ConfigurationInfoV3 : ConfigurationInfoBase
+    {
+    }
+}

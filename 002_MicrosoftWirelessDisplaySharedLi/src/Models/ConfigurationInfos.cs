@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace Microsoft.WirelessDisplay.SharedLibrary.Models
+{
+   public  class ConfigurationInfos
+    {
+        [XmlElement("Configuration")]
+        public List<Configuration> Infos = new List<Configuration>();
+    }
+}
