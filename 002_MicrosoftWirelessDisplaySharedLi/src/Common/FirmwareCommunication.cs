@@ -19,7 +19,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
         {
         }
 
-        public async Task<string> Post(string url, List<KeyValuePair<string, string>> postData, int? timeOut, bool isNewHttpClient = false)
+        public async Task<string> Post(string url, List<KeyValuePair<string, string>> postData, int? timeOut = null, bool isNewHttpClient = false)
         {
             DateTime? start = null;
             if (ModernLogging.EnableLog)
@@ -47,7 +47,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
             return response;
         }
 
-        public async Task<string> PostFiles(string url, List<KeyValuePair<string, string>> postData, Dictionary<string, byte[]> files, int? timeout, bool isImage = true)
+        public async Task<string> PostFiles(string url, List<KeyValuePair<string, string>> postData, Dictionary<string, byte[]> files, int? timeout = null, bool isImage = false)
         {
             DateTime? start = null;
             if (ModernLogging.EnableLog)
@@ -116,7 +116,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
             return response;
         }
 
-        public async Task<string> Post(string url, string fileName, byte[] fileContent, List<KeyValuePair<string, string>> postData, int? timeout)
+        public async Task<string> Post(string url, string fileName, byte[] fileContent, List<KeyValuePair<string, string>> postData, int? timeout = null)
         {
             if (String.IsNullOrWhiteSpace(url))
             {

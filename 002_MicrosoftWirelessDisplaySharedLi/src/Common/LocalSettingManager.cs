@@ -816,6 +816,23 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
                 ModernLogging.Debug("SetLocalSettingValue ", ex);
             }
         }
+
+        private static void SetLocalSettingValue<T>(T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            if (propertyName == null)
+            {
+                throw new ArgumentNullException("propertyName");
+            }
+
+            try
+            {
+                ApplicationData.Current.LocalSettings.Values[propertyName] = value;
+            }
+            catch (Exception ex)
+            {
+                ModernLogging.Debug("SetLocalSettingValue ", ex);
+            }
+        }
         #endregion
 
 

@@ -105,9 +105,9 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
 
                         Task.Run(async () =>
                         {
-                            TelemetryDataManager.RecordTime("FwBinaryPostCompleteInMilisecond", isStart: false);
+                            TelemetryDataManager.RecordTime("FwBinaryPostCompleteInMilisecond", isStop: false);
                             await this.deviceProvider.UploadFirmware(files, imageUploadResultCallback, false);
-                            TelemetryDataManager.RecordTime("FwBinaryPostCompleteInMilisecond", isStart: true);
+                            TelemetryDataManager.RecordTime("FwBinaryPostCompleteInMilisecond", isStop: true);
                         });
                     }
                 }

@@ -1,4 +1,3 @@
-using Microsoft.WirelessDisplay.SharedLibrary.Extension;
 using Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions;
 using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 using Microsoft.WirelessDisplay.SharedLibrary.Telemetry;

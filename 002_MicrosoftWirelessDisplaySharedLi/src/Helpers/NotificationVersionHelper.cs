@@ -108,7 +108,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             var deviceVersions = new List<DeviceVersionModel>();
             foreach (var version in DeviceVersionManager.AllDeviceVersion)
             {
-                if (version.Key != DeviceVersionManager.DeviceTypeEnum.Network)
+                if (version.Key != DeviceVersionManager.DeviceTypeEnum.Null)
                 {
                     try
                     {

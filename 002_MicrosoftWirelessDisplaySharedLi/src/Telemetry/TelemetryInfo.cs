@@ -568,7 +568,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Telemetry
         /// WDA3 UX特性
         /// 非特性用户操作
         /// </summary>
-        public static void SendUserAction(FeatureName featureName, object newValue)
+        public static void SendUserAction(FeatureName featureName, object newValue = null)
         {
             if (!TelemetryHelper.Instance.IsEnable)
             {

@@ -91,6 +91,11 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions
         HttpServerNotResponse = -102,
 
         /// <summary>
+        /// The message could not be written to the adapter
+        /// </summary>
+        FailToWriteMessageToAdapter = -103,
+
+        /// <summary>
         /// Invalid error enum data from device
         /// </summary>
         InvalidErrorType = -999

@@ -20,7 +20,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions
         /// <param name="errorType">error type</param>
         /// <param name="exception">original exception thrown out</param>
         /// <param name="errorDetail">error detail comments</param>
-        public DeviceCommunicationException(DeviceCommunicationErrorType errorType, Exception exception, string errorDetail = null)
+        public DeviceCommunicationException(DeviceCommunicationErrorType errorType, Exception exception = null, string errorDetail = null)
             : base("Exception type is:" + errorType.ToString(), exception)
         {
             CommunicationErrorInfo = errorType;

@@ -152,7 +152,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
 
             foreach (var version in DeviceVersionManager.AllDeviceVersion)
             {
-                if(version.Key == DeviceVersionManager.DeviceTypeEnum.None)
+                if(version.Key == DeviceVersionManager.DeviceTypeEnum.Null)
                 {
                     continue;
                 }

@@ -245,7 +245,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
                 List<string> keyCode = new List<string> { "ErrorCode" };
                 var resultCodeDictionary = JsonHelper.GetDataFromJsonString(retJsonStr, keyCode, false);
                 iResultData = JsonHelper.GetJsonValueByKey<int>(resultCodeDictionary, "ErrorCode");
-                TelemetryInfo.SendUserAction(TelemetryInfo.FeatureName.PasswordProtection, state ? TelemetryInfo.FeatureName.PasswordProtectionActivate : TelemetryInfo.FeatureName.PasswordProtectionDeactivate);
+                TelemetryInfo.SendUserAction(TelemetryInfo.FeatureName.PasswordProtection, state ? TelemetryInfo.FeatureName.EnablePassword : TelemetryInfo.FeatureName.DisablePassword);
             }
             catch (Exception)
             {
