@@ -128,12 +128,12 @@ namespace WDADesktopService {
             if (context.IsMainWindowVisible) {
                 WDADesktopService.WdaServiceStates.IQuickConnectState state = WDADesktopService.WdaServiceStates.QuickConnectStateManager.GetInstance().GetState();
                 if (state is WDADesktopService.WdaServiceStates.ReadyForNotificationAndShortcutState) {
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.QCNotificationPopUpAction.Timeout);
+                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.QCNotificationPopUpAction.Miss);
                     Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
                     Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.QuickConnectDeviceTelemetryName);
                     Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendQCNotificationPopUp();
                 } else if (state is WDADesktopService.WdaServiceStates.PendingRebootState) {
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.FwRestartNotificationPopUpAction.Timeout);
+                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.FwRestartNotificationPopUpAction.Miss);
                     Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
                     Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Models.Base.ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
                     Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendFwRestartNotificationPopUp();
@@ -151,7 +151,7 @@ namespace WDADesktopService {
         }
 
         private void RebootButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.FwRestartNotificationPopUpAction.Restart);
+            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.FwRestartNotificationPopUpAction.RestartNow);
             Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
             Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Models.Base.ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
             Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendFwRestartNotificationPopUp();

@@ -31,7 +31,7 @@ namespace WDADesktopService.Helpers
         private string connectedProperty = "System.Devices.Connected";
         private object statusChangeEventObj = new object();
         public static event DeviceStatusChangeHandler DeviceStatusChangeEvent;
-        private DeviceConnectionStatus deviceStatus = DeviceConnectionStatus.Unknown;
+        private DeviceConnectionStatus deviceStatus = DeviceConnectionStatus.Invalid;
         private DispatcherTimer statusCheckTimer = new DispatcherTimer();
         private bool isCheckingStatus;
 

@@ -1,5 +1,4 @@
 using Microsoft.WirelessDisplay.SharedLibrary.Common;
-using Microsoft.WirelessDisplay.SharedLibrary.Features;
 using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 using Microsoft.WirelessDisplay.SharedLibrary.Models.Base;
 using Microsoft.WirelessDisplay.SharedLibrary.Telemetry;

@@ -105,8 +105,8 @@ namespace WDADesktopService.WDATasks
                             if (IsDeviceInAppHistory() && IsDeviceVersionLower())
                             {
                                 var config = ConfigurationInfoBase.GetConfigByVersionType(autoUpdateDevice.DeviceType);
-                                var firmwareFileName = config.GetConfigurationValue(DeviceConfigData.ConfigurationType.FirmwareBinaryFileName);
-                                var signatureFileName = config.GetConfigurationValue(DeviceConfigData.ConfigurationType.SignatureBinaryFileName);
+                                var firmwareFileName = config.GetConfigurationValue(DeviceConfigData.ConfigurationType.DownloadFirmwareFileName);
+                                var signatureFileName = config.GetConfigurationValue(DeviceConfigData.ConfigurationType.DownloadSignatureFileName);
 
                                 var storageFolder = ApplicationData.Current.LocalFolder;
                                 var signature = await storageFolder.TryGetItemAsync(signatureFileName);
@@ -120,7 +120,7 @@ namespace WDADesktopService.WDATasks
                                 {
                                     // verify that no other process is doing the firmware update:
                                     var deviceStatus = await GetDeviceState();
-                                    if (deviceStatus == UpdateProgressState.UpdateNotStarted)
+                                    if (deviceStatus == UpdateProgressState.None)
                                     {
                                         var checkHeartbeat1 = DateTimeOffset.Now;
                                         ModernLogging.Info(logFlag, string.Format("EXE heartbeat1 {0}, App heartbeat {1}.", checkHeartbeat1, LocalSettingManager.FwManualUpdateHeartbeat));
@@ -153,7 +153,7 @@ namespace WDADesktopService.WDATasks
                                                     this.isFwUploadingTimeout = false;
                                                     this.fwUploadingTimeoutTimer.Start();
 
-                                                    var updateResult = DeviceCommunicationErrorType.ID_INITIAL_VALUE;
+                                                    var updateResult = DeviceCommunicationErrorType.InvalidErrorType;
                                                     var firmwareUploadingTask = Task.Run(async () =>
                                                     {
                                                         TelemetryDataManager.RecordTime("FwBinaryPostCompleteInMilisecond", false);
@@ -161,13 +161,13 @@ namespace WDADesktopService.WDATasks
                                                         TelemetryDataManager.RecordTime("FwBinaryPostCompleteInMilisecond", true);
                                                     });
 
-                                                    var progressState = UpdateProgressState.UpdateNotStarted;
+                                                    var progressState = UpdateProgressState.None;
                                                     while (!this.isFwUploadingTimeout)
                                                     {
                                                         await Task.Delay(5000);
                                                         var retrieve = await provider.RetrieveFirmwareUpdateState();
-                                                        progressState = retrieve.State;
-                                                        if ((progressState == UpdateProgressState.UpdatePending) || (progressState == UpdateProgressState.UpdateError))
+                                                        progressState = (UpdateProgressState)retrieve.State;
+                                                        if ((progressState == UpdateProgressState.UpdateSucceedHoldReboot) || (progressState == UpdateProgressState.UpdateFailedDelaySecondTimePrepareReboot))
                                                         {
                                                             ModernLogging.Info(logFlag, string.Format("Fw update complete. fwUploadingTimeoutTimer.Stop. progressState is {0}, updateResult is {1}", progressState, updateResult));
                                                             this.fwUploadingTimeoutTimer.Stop();
@@ -175,7 +175,7 @@ namespace WDADesktopService.WDATasks
                                                         }
                                                     }
 
-                                                    if (progressState == UpdateProgressState.UpdatePending)
+                                                    if (progressState == UpdateProgressState.UpdateSucceedHoldReboot)
                                                     {
                                                         ModernLogging.Info(logFlag, "Device is pending reboot, set PendingRebootState.");
 
@@ -200,30 +200,30 @@ namespace WDADesktopService.WDATasks
                                                     TelemetryDataManager.SetRecordData("FwVersionBeforeUpdate", this.autoUpdateDevice.DeviceVersion);
                                                     TelemetryDataManager.SetRecordData("FwVersionToBeUpdated", this.newVersion);
 
-                                                    if (progressState == UpdateProgressState.UpdatePending)
+                                                    if (progressState == UpdateProgressState.UpdateSucceedHoldReboot)
                                                     {
                                                         TelemetryDataManager.SetRecordData("FwUpdateResult", 0);
                                                     }
-                                                    else if (updateResult != DeviceCommunicationErrorType.ID_INITIAL_VALUE)
+                                                    else if (updateResult != DeviceCommunicationErrorType.InvalidErrorType)
                                                     {
                                                         switch (updateResult)
                                                         {
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.DYNAMIC_LINK_FIRMWARE_CORRUPTED:
+                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareUpdateAborted:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -9);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FIRMWARE_ADAPTER_MISMATCH:
+                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareIsProcessingLastFirmwareUpdate:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -13);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FIRMWARE_CORRUPTED:
+                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareUpdateError:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -5);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FIRMWARE_TOO_BIG:
+                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareUpdateImageContentError:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -1);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FIRMWARE_VERSION_NOT_GREATER:
+                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.WriteToRamError:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -2);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.HTTP_SERVER_INTERNAL_ERROR:
+                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.HttpServerNotResponse:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", 3);
                                                                 break;
                                                             default:
@@ -235,7 +235,7 @@ namespace WDADesktopService.WDATasks
                                                     {
                                                         TelemetryDataManager.SetRecordData("FwUpdateResult", 3);
                                                     }
-                                                    else if (progressState == UpdateProgressState.UpdateError)
+                                                    else if (progressState == UpdateProgressState.UpdateFailedDelaySecondTimePrepareReboot)
                                                     {
                                                         TelemetryDataManager.SetRecordData("FwUpdateResult", -5);
                                                     }
@@ -318,7 +318,7 @@ namespace WDADesktopService.WDATasks
         {
             var deviceState = await DeviceProviderBase.CreateDeviceProviderByDeviceType(autoUpdateDevice.DeviceType).RetrieveFirmwareUpdateState();
             ModernLogging.Info(logFlag, string.Format("GetDeviceState return {0}", deviceState.State));
-            return deviceState.State;
+            return (UpdateProgressState)deviceState.State;
         }
 
         private bool IsDeviceVersionLower()
@@ -451,7 +451,7 @@ namespace WDADesktopService.WDATasks
             ModernLogging.Info(logFlag, "SendFwVersionInField");
 
             var status = await this.GetDeviceState();
-            TelemetryDataManager.SetRecordData("PendingRestart", (status == UpdateProgressState.UpdatePending));
+            TelemetryDataManager.SetRecordData("PendingRestart", (status == UpdateProgressState.UpdateSucceedHoldReboot));
             TelemetryDataManager.SetRecordData("FwVersion", this.autoUpdateDevice.DeviceVersion);
             TelemetryDataManager.SetRecordData("ActiveAdapterID", ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
             TelemetryInfo.SendFwVersionInField();

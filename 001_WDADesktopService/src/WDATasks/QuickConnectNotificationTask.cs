@@ -13,9 +13,7 @@ using Microsoft.Win32;
 using Microsoft.WirelessDisplay.SharedLibrary.Helper;
 using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 using Microsoft.WirelessDisplay.SharedLibrary.ViewModels;
-using Microsoft.WirelessDisplay.Win32;
 using WDADesktopService.Helpers;
-using WDADesktopService.UserControls;
 using WDADesktopService.WdaServiceStates;
 
 namespace WDADesktopService.WDATasks
@@ -118,7 +116,7 @@ namespace WDADesktopService.WDATasks
             }
 
             // Any new report cancels a pending out-of-range confirmation. For example, OutOfRange
-            // followed by InRange 30 seconds later never reaches OutOfRangeState.
+            // followed by Connected 30 seconds later never reaches OutOfRangeState.
             this.confirmOutOfRangeTimer.Stop();
             var quickConnectDeviceName = this.quickConnectDevice.DeviceName;
             switch (status)
@@ -140,8 +138,8 @@ namespace WDADesktopService.WDATasks
 
                     break;
 
-                case DeviceConnectionStatus.InRange:
-                    // InRange is treated as projecting. ConnectedState is set unless it is already
+                case DeviceConnectionStatus.Connected:
+                    // Connected is treated as projecting. ConnectedState is set unless it is already
                     // set or a PendingRebootState is active, which is kept.
                     if (!(previousState is ConnectedState) && !(previousState is PendingRebootState))
                     {

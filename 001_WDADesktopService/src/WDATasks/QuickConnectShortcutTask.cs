@@ -181,11 +181,11 @@ namespace WDADesktopService.WDATasks
 
                 this.ShortcutTimeoutTimer.Start();
                 // Subscribing only after Project returns means reports that arrive during
-                // projection are not seen here. The next InRange report ends the wait.
+                // projection are not seen here. The next Connected report ends the wait.
                 QuickConnectDevice.DeviceStatusChangeEvent -= this.OnDeviceStatusChange;
                 QuickConnectDevice.DeviceStatusChangeEvent += this.OnDeviceStatusChange;
 
-                // Polls every 500 ms. Only InRange or the timer tick clears isConnecting; other
+                // Polls every 500 ms. Only Connected or the timer tick clears isConnecting; other
                 // reports clear isDisconnecting and leave this wait running.
                 while (this.isConnecting)
                 {
@@ -238,7 +238,7 @@ namespace WDADesktopService.WDATasks
                 QuickConnectDevice.DeviceStatusChangeEvent -= this.OnDeviceStatusChange;
                 QuickConnectDevice.DeviceStatusChangeEvent += this.OnDeviceStatusChange;
 
-                // Ends on any report other than InRange, or when the timer ticks.
+                // Ends on any report other than Connected, or when the timer ticks.
                 while (this.isDisconnecting)
                 {
                     await Task.Delay(500);
@@ -368,12 +368,12 @@ namespace WDADesktopService.WDATasks
         }
 
         /// <summary>
-        /// Subscribed only while QuickConnect waits. InRange ends a connect wait, and every other
+        /// Subscribed only while QuickConnect waits. Connected ends a connect wait, and every other
         /// status ends a disconnect wait.
         /// </summary>
         private void OnDeviceStatusChange(DeviceConnectionStatus status)
         {
-            if (status == DeviceConnectionStatus.InRange)
+            if (status == DeviceConnectionStatus.Connected)
             {
                 ModernLogging.Info(logFlagOfShortcut, $"OnDeviceStatusChange, {status}, set isConnecting = false");
                 this.isConnecting = false;
