@@ -2,8 +2,6 @@
  * Sealed keyboard reader that adds nothing to RawKeyboard. The constructor passes the window
  * handle and the ignore flag unchanged to the base.
  */
-using Microsoft.WindowsAPICodePack.Win32Native;
-using Microsoft.WirelessDisplay.Win32.HID.TLC;
 using System;
 using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 
