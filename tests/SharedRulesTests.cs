@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.Tracing;
+using System.Linq;
 using System.Threading;
 using Microsoft.WirelessDisplay.SharedLibrary.Helpers;
+using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 using Microsoft.WirelessDisplay.SharedLibrary.Telemetry;
 using Xunit;
 
@@ -40,6 +45,58 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
             TelemetryDataManager.RecordTime(key, isStop: true);
             int elapsed = TelemetryDataManager.GetRecordTime(key);
             Assert.InRange(elapsed, 50, 10000);
+        }
+    
+        private sealed class CollectingListener : EventListener
+        {
+            public List<EventWrittenEventArgs> Events { get; } = new List<EventWrittenEventArgs>();
+
+            protected override void OnEventWritten(EventWrittenEventArgs eventData)
+            {
+                lock (this.Events)
+                {
+                    this.Events.Add(eventData);
+                }
+            }
+        }
+
+        [Fact]
+        public void LoggingWritesJoinedMessagesAtTheirLevelOnlyWhileEnabled()
+        {
+            string marker = Guid.NewGuid().ToString("N");
+            bool wasEnabled = ModernLogging.EnableLog;
+            using (var listener = new CollectingListener())
+            {
+                listener.EnableEvents(ModernLogging.Log, EventLevel.Informational);
+                try
+                {
+                    ModernLogging.EnableLog = true;
+                    ModernLogging.Debug("below the listener's level", marker);
+                    ModernLogging.Info("Send", 3, null, new[] { "a", "b" }, marker);
+                    ModernLogging.Error(new InvalidOperationException("failed"), marker);
+
+                    ModernLogging.EnableLog = false;
+                    ModernLogging.Critical("while disabled", marker);
+                }
+                finally
+                {
+                    ModernLogging.EnableLog = wasEnabled;
+                }
+
+                List<EventWrittenEventArgs> mine;
+                lock (listener.Events)
+                {
+                    mine = listener.Events.Where(e => e.Payload.Count > 0 && ((string)e.Payload[0]).Contains(marker)).ToList();
+                }
+
+                Assert.Equal(2, mine.Count);
+                Assert.Equal(2, mine[0].EventId);
+                Assert.Equal(EventLevel.Informational, mine[0].Level);
+                Assert.Equal("Send 3 a b " + marker + " ", mine[0].Payload[0]);
+                Assert.Equal(4, mine[1].EventId);
+                Assert.Equal(EventLevel.Error, mine[1].Level);
+                Assert.StartsWith("failed " + marker, (string)mine[1].Payload[0]);
+            }
         }
     }
 }
