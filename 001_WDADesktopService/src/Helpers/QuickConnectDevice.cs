@@ -124,6 +124,7 @@ namespace WDADesktopService.Helpers
                     ModernLogging.Info(logFlag, "StartProjecting");
 
                     await ProjectionManager.StartProjectingAsync(0, 0, device);
+                    projectFixedState = ProjectingResult.Success;
                     
                     ModernLogging.Info(logFlag, "StartProjecting end");
                 }
