@@ -10,6 +10,8 @@ using WDADesktopService.Helpers;
 using Windows.Storage;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Microsoft.WirelessDisplay.SharedLibrary.Common;
+using Microsoft.WirelessDisplay.SharedLibrary.Logging;
+using Microsoft.WirelessDisplay.SharedLibrary.Telemetry;
 using System.Windows.Threading;
 
 namespace WDADesktopService
@@ -77,6 +79,8 @@ namespace WDADesktopService
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
+            ModernLogging.Error("App_DispatcherUnhandledException", e.Exception);
+            TelemetryHelper.Instance.TelemetryTrackEventCrash(e.Exception);
         }
 
         protected override void OnExit(ExitEventArgs e)
