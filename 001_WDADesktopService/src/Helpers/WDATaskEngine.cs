@@ -159,7 +159,7 @@ namespace WDADesktopService.Helpers
                         if ((System.Threading.Tasks.TaskStatus.Running != wdaTaskInfo.WdaTask.Status) && (System.Threading.Tasks.TaskStatus.Created != wdaTaskInfo.WdaTask.Status))
                         {
                             ModernLogging.Info(logFlagOfEngine, $"{key} status is neither Running nor Created, create task and start.");
-                            wdaTaskInfo.WdaTask = Activator.CreateInstance(wdaTaskInfo.WdaTaskType) as WDATask;
+                            wdaTaskInfo.WdaTask = mainWindow.Dispatcher.Invoke(() => Activator.CreateInstance(wdaTaskInfo.WdaTaskType) as WDATask);
                             wdaTaskInfo.WdaTask.StartTask();
                         }
                         else if (System.Threading.Tasks.TaskStatus.Created == wdaTaskInfo.WdaTask.Status)
