@@ -52,7 +52,21 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
             }
         }
 
-        public string DeviceType { get; set; }
+        private string deviceType;
+        public string DeviceType
+        {
+            get
+            {
+                return deviceType;
+            }
+            set
+            {
+                deviceType = value;
+                var config = GetConfigByVersionType(value);
+                allEnableFunctionList = config.Functions.First().FunctionItems.Select(a => (FunctionName)Enum.Parse(typeof(FunctionName), a.Name)).ToList();
+                allEnableMenuItemList = config.MenuItems.First().MenuItems.Select(a => (MenuItemType)Enum.Parse(typeof(MenuItemType), a.Name)).ToList();
+            }
+        }
 
         public virtual string DownloadFirmwareFileName
         {
