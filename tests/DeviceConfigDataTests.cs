@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using Microsoft.WirelessDisplay.SharedLibrary.Common;
+using Microsoft.WirelessDisplay.SharedLibrary.Data;
 using Microsoft.WirelessDisplay.SharedLibrary.Models;
 using Microsoft.WirelessDisplay.SharedLibrary.Models.Base;
 using Xunit;
@@ -23,6 +24,11 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
             foreach (var folder in Directory.GetDirectories(root))
             {
                 var file = Path.Combine(folder, Path.GetFileName(folder) + ".xml");
+                if (!File.Exists(file))
+                {
+                    continue;
+                }
+
                 using (var reader = XmlReader.Create(file))
                 {
                     configs.Add((DeviceConfigData)serializer.Deserialize(reader));
@@ -89,6 +95,46 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
 
             Assert.All(configs, a => Assert.EndsWith(".sbin", a.GetConfigurationValue(DeviceConfigData.ConfigurationType.DownloadFirmwareFileName)));
             Assert.All(configs, a => Assert.EndsWith(".sign", a.GetConfigurationValue(DeviceConfigData.ConfigurationType.DownloadSignatureFileName)));
+        }
+    
+
+        [Fact]
+        public void FeatureMenuAndDeviceNameLookupsFollowTheTypesConfiguration()
+        {
+            LoadShippedConfigs();
+
+            // GetInstance sets DeviceType on the new configuration, which reads that type's lists.
+            var typeS = new ConfigurationInfoV1 { DeviceType = DeviceVersionManager.TypeValueWDA1 };
+            Assert.True(typeS.CheckDisplayFunction(FunctionName.ChangeDeviceName));
+            Assert.False(typeS.CheckDisplayFunction(FunctionName.SetDisplayWallpaper));
+            Assert.True(typeS.CheckDisplayMenu(MenuItemType.Firmware));
+            Assert.False(typeS.CheckDisplayMenu(MenuItemType.WifiConnection));
+
+            var gen3 = new ConfigurationInfoV3 { DeviceType = DeviceVersionManager.TypeValueWDA3 };
+            Assert.True(gen3.CheckDisplayFunction(FunctionName.KeepAdapterUpToDate));
+            Assert.False(gen3.CheckDisplayFunction(FunctionName.Advertisement));
+            Assert.True(gen3.CheckDisplayMenu(MenuItemType.WifiConnection));
+
+            var gen3Config = ConfigurationInfoBase.GetConfigByVersionType(DeviceVersionManager.TypeValueWDA3);
+            Assert.True(gen3Config.IsExistFuncionByName("hdcpsetting"));
+            Assert.False(ConfigurationInfoBase.GetConfigByVersionType(DeviceVersionManager.TypeValueWDA1).IsExistMenuByName("WifiConnection"));
+
+            // The name rule is read from the current device's configuration.
+            ConfigurationInfoBase.InitializeCurrentDeviceConfig();
+            ConfigurationInfoBase.CurrentDevice = gen3;
+            Assert.Same(gen3Config, ConfigurationInfoBase.CurrentDeviceConfig);
+            Assert.Matches(gen3.DeviceNameValidDeviceRegex, "Meeting Room 2");
+            Assert.DoesNotMatch(gen3.DeviceNameValidDeviceRegex, string.Empty);
+            Assert.False(string.IsNullOrEmpty(gen3.InputDeviceNameErrorMsg));
+            ConfigurationInfoBase.InitializeCurrentDeviceConfig();
+
+            // Initialize hands AppConfig.xml, found in a folder of XMLResources, to MenuItemsDataSource.
+            using (var reader = XmlReader.Create(Path.Combine(AppContext.BaseDirectory, "XMLResources", "App", "AppConfig.xml")))
+            {
+                MenuItemsDataSource.InitializeData((AppConfigData)new XmlSerializer(typeof(AppConfigData)).Deserialize(reader));
+            }
+
+            Assert.Equal("WifiConnection", MenuItemsDataSource.GetItemById(MenuItemType.WifiConnection).Name);
         }
     }
 }
