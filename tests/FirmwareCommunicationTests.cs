@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.Tracing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.WirelessDisplay.SharedLibrary.Common;
 using Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions;
+using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 using Xunit;
 
 namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
@@ -14,6 +17,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
     /// <summary>
     /// The adapter transport that every adapter command rests on, against a listener on loopback.
     /// </summary>
+    [Collection("ModernLogging.EnableLog")]
     public class FirmwareCommunicationTests
     {
         private static int GetFreePort()
@@ -67,6 +71,57 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
 
             Assert.Equal("?Action=GetVersion&Name=Meeting+room+1", result.Query);
             Assert.Equal("{\"ErrorCode\":0,\"Action\":\"GetVersion\"}", result.Response);
+        }
+
+        private sealed class LogCollector : EventListener
+        {
+            public List<string> Messages { get; } = new List<string>();
+
+            protected override void OnEventWritten(EventWrittenEventArgs eventData)
+            {
+                lock (this.Messages)
+                {
+                    this.Messages.Add(eventData.Payload.Count > 0 ? eventData.Payload[0] as string : null);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task PostSendsPasswordsToTheAdapterButLogsThemMasked()
+        {
+            var parameters = new List<KeyValuePair<string, string>>
+            {
+                new KeyValuePair<string, string>("Action", "ChangePassword"),
+                new KeyValuePair<string, string>("OldPassword", "old-secret-1"),
+                new KeyValuePair<string, string>("NewPassword", "new-secret-2"),
+            };
+
+            bool wasEnabled = ModernLogging.EnableLog;
+            (string Response, string Query, string Body) result;
+            using (var collector = new LogCollector())
+            {
+                collector.EnableEvents(ModernLogging.Log, EventLevel.Informational);
+                try
+                {
+                    ModernLogging.EnableLog = true;
+                    result = await ServeOnce(url => FirmwareCommunication.Instance.Post(url, parameters));
+                }
+                finally
+                {
+                    ModernLogging.EnableLog = wasEnabled;
+                }
+
+                Assert.Equal("?Action=ChangePassword&OldPassword=old-secret-1&NewPassword=new-secret-2", result.Query);
+                List<string> logged;
+                lock (collector.Messages)
+                {
+                    logged = collector.Messages.Where(m => m != null && m.Contains("Action=ChangePassword")).ToList();
+                }
+
+                Assert.Single(logged);
+                Assert.Contains("OldPassword=***&NewPassword=*** ", logged[0]);
+                Assert.DoesNotContain("secret", logged[0]);
+            }
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
 {
+    [Collection("ModernLogging.EnableLog")]
     public class SharedRulesTests
     {
         /// <summary>

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 using Microsoft.WirelessDisplay.SharedLibrary.Models.Base;
@@ -40,7 +41,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
             var response = await HttpHelper.PostDataToUrl(url, timeOut, isNewHttpClient);
             if (ModernLogging.EnableLog && start.HasValue)
             {
-                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", url,
+                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", HideSecrets(url),
                     " Response:", response, " Cost time millisecond:", (DateTime.Now - start.Value).TotalMilliseconds.ToString(CultureInfo.CurrentCulture));
             }
 
@@ -80,7 +81,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
 
             if (ModernLogging.EnableLog && start.HasValue)
             {
-                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", url,
+                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", HideSecrets(url),
                     " Response:", response, " Cost time millisecond:", (DateTime.Now - start.Value).TotalMilliseconds.ToString(CultureInfo.CurrentCulture));
             }
 
@@ -109,7 +110,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
             var response = await HttpHelper.GetFileFromUrl(url, isHttps, timeout);
             if (ModernLogging.EnableLog && start.HasValue)
             {
-                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", url,
+                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", HideSecrets(url),
                     " Response:", response, " Cost time millisecond:", (DateTime.Now - start.Value).TotalMilliseconds.ToString(CultureInfo.CurrentCulture));
             }
 
@@ -143,7 +144,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
             var response = await HttpHelper.PostFileToUrl(url, fileContent, fileName, isHttps, timeout);
             if (ModernLogging.EnableLog && start.HasValue)
             {
-                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", url,
+                ModernLogging.Info("Device:", ConfigurationInfoBase.CurrentDevice?.DeviceType ?? "", " Post url:", HideSecrets(url),
                     " Response:", response, " Cost time millisecond:", (DateTime.Now - start.Value).TotalMilliseconds.ToString(CultureInfo.CurrentCulture));
             }
 
@@ -165,6 +166,15 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
             }
 
             return url;
+        }
+
+        /// <summary>
+        /// The url as it may be logged: the values of the password fields (AuthorizedPassword,
+        /// OldPassword, NewPassword, WiFiPwd) are masked.
+        /// </summary>
+        private static string HideSecrets(string url)
+        {
+            return Regex.Replace(url, "([?&][^=&]*(Password|Pwd)=)[^&]*", "$1***", RegexOptions.IgnoreCase);
         }
     }
 }
