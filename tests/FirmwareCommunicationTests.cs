@@ -145,6 +145,27 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
         }
 
         [Fact]
+        public async Task PostKeepsItsOwnTimeoutAfterACallWithoutOne()
+        {
+            var parameters = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Action", "GetDeviceName") };
+            await ServeOnce(url => FirmwareCommunication.Instance.Post(url, parameters));
+
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                string url = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/cgi-bin/msupload.sh";
+                var error = await Assert.ThrowsAsync<DeviceCommunicationException>(
+                    () => FirmwareCommunication.Instance.Post(url, parameters, 300).WaitAsync(TimeSpan.FromSeconds(20)));
+                Assert.Equal(DeviceCommunicationErrorType.HttpServerNotResponse, error.CommunicationErrorInfo);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        [Fact]
         public async Task PostFailsWhenNothingListensOrAParameterIsMissing()
         {
             var parameters = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Action", "GetVersion") };
@@ -152,6 +173,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
 
             var error = await Assert.ThrowsAsync<DeviceCommunicationException>(() => FirmwareCommunication.Instance.Post(url, parameters));
             Assert.Equal(DeviceCommunicationErrorType.HttpServerNotResponse, error.CommunicationErrorInfo);
+
+            var files = new Dictionary<string, byte[]> { { "firmware.sbin", Encoding.ASCII.GetBytes("FIRMWARE-BYTES") } };
+            Assert.Null(await FirmwareCommunication.Instance.PostFiles(url, parameters, files));
+            Assert.Null(await FirmwareCommunication.Instance.PostFiles(url, parameters, files, isImage: true));
 
             await Assert.ThrowsAsync<ArgumentNullException>(() => FirmwareCommunication.Instance.Post(" ", parameters));
             await Assert.ThrowsAsync<ArgumentNullException>(() => FirmwareCommunication.Instance.Post(url, new List<KeyValuePair<string, string>>()));

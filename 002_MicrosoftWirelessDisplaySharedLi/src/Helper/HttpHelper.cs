@@ -23,14 +23,14 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         /// </summary>
         public enum HttpMode { Http, Https };
         private static string certVerify;
-        private static HttpClient httpClient;
+        private static Dictionary<string, HttpClient> httpClients = new Dictionary<string, HttpClient>();
 
         /// <summary>
         /// Initialize Method
         /// </summary>
         public static void Initialize()
         {
-            httpClient = null;
+            httpClients.Clear();
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         /// <returns></returns>
         private static async Task<string> PostDataToDevice(string urlPath, bool isHttps, int? timeOut, bool isNewHttpClient)
         {
-            httpClient = PreparedClient(isHttps, timeOut, isNewHttpClient);
+            var httpClient = PreparedClient(isHttps, timeOut, isNewHttpClient);
             string result;
             try
             {
@@ -118,7 +118,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         }
 
         /// <summary>
-        /// Create the Http client
+        /// Create the Http client, one for each scheme and timeout
         /// </summary>
         /// <param name="isHttps">is use SSL</param>
         /// <param name="timeout">time out</param>
@@ -127,7 +127,8 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         private static HttpClient PreparedClient(bool isHttps, int? timeout, bool newHttpClient)
         {
             semaphoreSlim.Wait();
-            if (httpClient == null || newHttpClient)
+            var clientKey = isHttps + ":" + timeout;
+            if (!httpClients.TryGetValue(clientKey, out var httpClient) || newHttpClient)
             {
                 var httpClientHandler = new HttpClientHandler();
                 httpClientHandler.UseProxy = false;
@@ -147,6 +148,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                 {
                     httpClient.Timeout = TimeSpan.FromMilliseconds((double)timeout);
                 }
+                httpClients[clientKey] = httpClient;
             }
             semaphoreSlim.Release();
             return httpClient;
@@ -191,7 +193,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         /// <returns>http response</returns>
         public static async Task<string> PostFileToUrl(string url, byte[] file, string fileName, bool isHttps, int? timeOut)
         {
-            httpClient = PreparedClient(isHttps, timeOut, false);
+            var httpClient = PreparedClient(isHttps, timeOut, false);
             var httpContent = new ByteArrayContent(file);
             httpContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
             httpContent.Headers.ContentDisposition.Name = "\"NewImage\"";
@@ -268,7 +270,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             {
                 response = await httpClient.PostAsync(url, form);
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 return null;
             }
@@ -306,7 +308,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             {
                 response = await httpClient.PostAsync(url, form);
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 return null;
             }
@@ -330,7 +332,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         /// <returns>file data</returns>
         public static async Task<byte[]> GetFileFromUrl(string urlPath, bool isHttp, int? timeout)
         {
-            httpClient = PreparedClient(isHttp, timeout, false);
+            var httpClient = PreparedClient(isHttp, timeout, false);
             byte[] result;
             try
             {
