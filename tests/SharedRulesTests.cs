@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.Tracing;
 using System.Linq;
 using System.Threading;
+using Microsoft.WirelessDisplay.SharedLibrary.Helper;
 using Microsoft.WirelessDisplay.SharedLibrary.Helpers;
 using Microsoft.WirelessDisplay.SharedLibrary.Logging;
 using Microsoft.WirelessDisplay.SharedLibrary.Telemetry;
@@ -31,6 +32,19 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
         public void TargetVersionIsNewerThanSource(string source, string target, bool isIncludeEqual, bool expected)
         {
             Assert.Equal(expected, VersionNumberHelper.IsTargetVersionNewerThanSourceVersion(source, target, isIncludeEqual));
+        }
+
+        /// <summary>
+        /// Adapter answers are read as text, then converted by the type the command asks for.
+        /// </summary>
+        [Fact]
+        public void JsonValueByKeyReadsLongsBeyondTheIntRangeAndRefusesThemAsInts()
+        {
+            var data = new Dictionary<string, string> { { "Size", "5000000000" }, { "ErrorCode", "-103" } };
+
+            Assert.Equal(5000000000L, JsonHelper.GetJsonValueByKey<long>(data, "Size"));
+            Assert.Equal(0, JsonHelper.GetJsonValueByKey<int>(data, "Size"));
+            Assert.Equal(-103, JsonHelper.GetJsonValueByKey<int>(data, "ErrorCode"));
         }
 
         [Fact]

@@ -123,7 +123,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                                 var list = new List<KeyValuePair<string, string>>();
                                 foreach (var kvp in item2.GetObject().ToList())
                                 {
-                                    list.Add(new KeyValuePair<string, string>(kvp.Key, kvp.Value.GetString()));
+                                    list.Add(new KeyValuePair<string, string>(kvp.Key, kvp.Value.ValueType == JsonValueType.String ? kvp.Value.GetString() : kvp.Value.Stringify()));
                                 }
                                 if (list.Count > 0)
                                 {
@@ -162,17 +162,18 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             }
             else if (typeof(T) == typeof(long) || typeof(T) == typeof(int))
             {
-                var resultInt = 0;
-                var isSuccess = int.TryParse(data[key], out resultInt);
+                long resultInt = 0;
+                var isSuccess = long.TryParse(data[key], out resultInt) && (typeof(T) == typeof(long) || (int)resultInt == resultInt);
                 if (!isSuccess)
                 {
+                    resultInt = 0;
                     ModernLogging.Error(string.Format(CultureInfo.CurrentCulture, "Json key: {0} Looking forward json value type:{1}, original json value :{2}", key, "int", data[key]));
                 }
                 if (typeof(T) == typeof(long))
                 {
-                    return (T)(object)(long)resultInt;
+                    return (T)(object)resultInt;
                 }
-                return (T)(object)resultInt;
+                return (T)(object)(int)resultInt;
             }
             return (T)(object)data[key];
         }
