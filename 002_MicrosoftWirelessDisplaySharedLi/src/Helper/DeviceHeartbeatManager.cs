@@ -199,7 +199,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         public static double UpdateBTBeaconData()
         {
             var macAddress = LocalSettingManager.LastestBTMacAddress;
-            var timeData = LocalSettingManager.LastestBtBeaconHeartbeatDate.DateTime;
+            var timeData = LocalSettingManager.LastestBtBeaconHeartbeatDate.LocalDateTime;
             double timeSeconds = (DateTime.Now - timeData).TotalSeconds;
             var signal = LocalSettingManager.LastestBtBeaconSignalDB;
 

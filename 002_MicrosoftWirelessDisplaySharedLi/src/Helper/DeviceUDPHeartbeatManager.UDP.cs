@@ -110,8 +110,8 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
 
             }
 
-            //Start to run udp listener until found one udp data
-            if (onlyOneTime)
+            //Start to run udp listener until found one udp data; with no listener of its own there is nothing to run
+            if (onlyOneTime || listenerCreateFailed)
             {
                 if (connectionUDPError || udpCacheData != null)
                 {
@@ -136,6 +136,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             DeviceHeartbeatData udpData;
             UpdateHeartbeat(null, out udpData);
 
+            IAsyncResult pendingReceive = null;
             try
             {
                 while (true && !isCancelUDPListener)
@@ -145,10 +146,14 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                     {
                         try
                         {
-                            var result = listener.BeginReceive(null, null);
+                            // A receive that timed out stays pending and is waited on again, so its datagram is not lost
+                            var result = pendingReceive = pendingReceive ?? listener.BeginReceive(null, null);
                             result.AsyncWaitHandle.WaitOne(DeviceUDPHeartbeatManager.UDPTimeoutSecond * 1000);
                             if (result.IsCompleted)
+                            {
+                                pendingReceive = null;
                                 received_byte_array = listener.EndReceive(result, ref groupEP);
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -180,13 +185,13 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                         if (UpdateHeartbeat(Encoding.UTF8.GetString(received_byte_array, 0, received_byte_array.Length), out udpData1))
                         {
                             //IP address update after update state
-                            LocalSettingManager.LastestUDPIPAddress = LatestUDPHeartData.IPAddress;
-                            LocalSettingManager.LastestUDPDongleName = LatestUDPHeartData.DongleName;
-                            LocalSettingManager.LastestUDPModelName = LatestUDPHeartData.ModelName;
-                            LocalSettingManager.LastestUDPFirmwareVersion = LatestUDPHeartData.FirmwareVersion;
+                            LocalSettingManager.LastestUDPIPAddress = udpData1.IPAddress;
+                            LocalSettingManager.LastestUDPDongleName = udpData1.DongleName;
+                            LocalSettingManager.LastestUDPModelName = udpData1.ModelName;
+                            LocalSettingManager.LastestUDPFirmwareVersion = udpData1.FirmwareVersion;
                             LocalSettingManager.LastestUDPHeartbeatDate = DateTimeOffset.UtcNow;
 
-                            finishAction?.Invoke(LatestUDPHeartData.IPAddress);
+                            finishAction?.Invoke(udpData1.IPAddress);
                             if (!onlyOneTime)
                             {
                                 continue;
@@ -254,17 +259,20 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             try
             {
                 var ip = LocalSettingManager.LastestUDPIPAddress;
-                if ((DateTime.Now - LocalSettingManager.LastestUDPHeartbeatDate.DateTime).TotalSeconds < UWPAppUIUDPTimeoutSecond && !string.IsNullOrWhiteSpace(ip))
+                if ((DateTime.Now - LocalSettingManager.LastestUDPHeartbeatDate.LocalDateTime).TotalSeconds < UWPAppUIUDPTimeoutSecond && !string.IsNullOrWhiteSpace(ip))
                 {
-                    LatestUDPHeartData = new DeviceHeartbeatData();
-                    LatestUDPHeartData.IPAddress = ip;
-                    LatestUDPHeartData.DongleName = LocalSettingManager.LastestUDPDongleName;
-                    LatestUDPHeartData.ModelName = LocalSettingManager.LastestUDPModelName;
-                    LatestUDPHeartData.HeartbeatTime = LocalSettingManager.LastestUDPHeartbeatDate.DateTime;
-                    LatestUDPHeartData.FirmwareVersion = LocalSettingManager.LastestUDPFirmwareVersion;
+                    lock (dataLock)
+                    {
+                        LatestUDPHeartData = new DeviceHeartbeatData();
+                        LatestUDPHeartData.IPAddress = ip;
+                        LatestUDPHeartData.DongleName = LocalSettingManager.LastestUDPDongleName;
+                        LatestUDPHeartData.ModelName = LocalSettingManager.LastestUDPModelName;
+                        LatestUDPHeartData.HeartbeatTime = LocalSettingManager.LastestUDPHeartbeatDate.LocalDateTime;
+                        LatestUDPHeartData.FirmwareVersion = LocalSettingManager.LastestUDPFirmwareVersion;
 
-                    ModernLogging.Debug($"StartUDPListener get udp data from desktop bridge cathe, ip address:" + LatestUDPHeartData.IPAddress);
-                    return LatestUDPHeartData;
+                        ModernLogging.Debug($"StartUDPListener get udp data from desktop bridge cathe, ip address:" + LatestUDPHeartData.IPAddress);
+                        return LatestUDPHeartData;
+                    }
                 }
                 return null;
             }
@@ -314,11 +322,8 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                 {
                     LatestUDPHeartData = new DeviceHeartbeatData();
                 }
-                LatestUDPHeartData.LastestUDPHeartSourceString = udpJsonData;
                 udpData = LatestUDPHeartData;
                 {
-                    LatestUDPHeartData.HeartbeatTime = DateTime.Now;
-
                     udpJsonData = udpJsonData.Replace("\0", "");
                     try
                     {
@@ -340,6 +345,9 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                                     break;
                             }
                         }
+                        // Only a datagram that parses marks the device as alive
+                        LatestUDPHeartData.LastestUDPHeartSourceString = udpJsonData;
+                        LatestUDPHeartData.HeartbeatTime = DateTime.Now;
                         return true;
                     }
                     catch (Exception ex)
