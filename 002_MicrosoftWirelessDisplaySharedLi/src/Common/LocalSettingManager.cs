@@ -76,9 +76,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
         {
             lock (changedSettingListDataArray)
             {
-                // action -> relate settings map
-                Dictionary<string, ChangedSettingListData> relatedSettingDictionary =
-                    new Dictionary<string, ChangedSettingListData>();
+                // changed setting -> action pairs, one pair for each subscription that holds the setting
+                List<KeyValuePair<string, ChangedSettingListData>> relatedSettingDictionary =
+                    new List<KeyValuePair<string, ChangedSettingListData>>();
+                List<string> changedKeys = new List<string>();
 
                 //check all actions with the settings if they are changed
                 foreach (ChangedSettingListData listData in changedSettingListDataArray)
@@ -98,16 +99,19 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
                         if (changed)
                         {
                             // add action, will not add a same action more than once
-                            relatedSettingDictionary[s] = relatedSettingDictionary.ContainsValue(listData) ? null : listData;
-                            //Remove changed setting from LocalSettings
-                            ApplicationData.Current.LocalSettings.Values.Remove(changeKey);
+                            relatedSettingDictionary.Add(new KeyValuePair<string, ChangedSettingListData>(s, relatedSettingDictionary.Any(a => a.Value == listData) ? null : listData));
+                            // Removed once every subscription has seen it
+                            changedKeys.Add(changeKey);
                         }
                     }
                 }
 
+                //Remove changed settings from LocalSettings
+                changedKeys.ForEach(k => ApplicationData.Current.LocalSettings.Values.Remove(k));
+
 
                 // get ChangedSettingListData sort by relate settings
-                List<string> allSettings = relatedSettingDictionary.Select(a => a.Key).ToList();
+                List<string> allSettings = relatedSettingDictionary.Select(a => a.Key).Distinct().ToList();
                 var actions = relatedSettingDictionary.Where(a => a.Value != null && a.Value.DoAction != null);
 
 
