@@ -193,7 +193,8 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
                 needReboot = JsonHelper.GetJsonValueByKey<bool>(resultCodeDictionary, "NeedRebootEffective");
                 TelemetryInfo.SendUserAction(TelemetryInfo.FeatureName.Overscan, overscanSettingValue);
             }
-            catch (Exception)
+            // The device's own error code, thrown by CheckErrorCode, reaches the caller as it is
+            catch (Exception) when (iResultData == 0)
             {
                 LogAndThrowExceptionInDebug("Get response json error: SetOverscanSetting, response:" + retJsonStr, true);
                 needReboot = false;
@@ -735,6 +736,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
         public static DeviceProviderBase GetInstance(string deviceType, string deviceProviderName, string configurationName, bool supportHttps, string certVerify)
         {
             DeviceProviderBase instance = null;
+            bool isLockHeld = true;
             instanceLock.Wait();
             try
             {
@@ -756,6 +758,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
                         instance.DeviceHttpMode = supportHttps ? HttpHelper.HttpMode.Https : HttpHelper.HttpMode.Http;
                         
                         instanceLock.Release();
+                        isLockHeld = false;
                     }
                     else
                         throw new Exception(fullNameProvider + " can't find.");
@@ -767,12 +770,14 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
                 CurrentDeviceProvider = instance;
                 HttpHelper.SetCertVerify(certVerify);
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                ModernLogging.Error(e);
+                instance = null;
             }
             finally
             {
-                if (instanceLock.CurrentCount == 0)
+                if (isLockHeld)
                     instanceLock.Release();
             }
             return instance;
