@@ -22,7 +22,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             {
                 var hostnames = NetworkInformation.GetHostNames();
 
-                var toReturn = hostnames.SingleOrDefault(
+                var toReturn = hostnames.FirstOrDefault(
                     hn => hn.RawName.StartsWith(LocalHostIp, StringComparison.CurrentCultureIgnoreCase) && hn.Type == Windows.Networking.HostNameType.Ipv4);
 
                 if (toReturn != null)
@@ -134,6 +134,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
 
         private static void CheckConnect(string url, string ip, HttpHelper.HttpMode httpMode, ParallelLoopState parallelLoopState = null)
         {
+            int checkedCount = 0;
             ModernLogging.Debug("SearchDeviceIP :" + url);
             if (isStopSearch || DeviceIpAddress != null)
             {
@@ -157,11 +158,11 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             }
             finally
             {
-                Interlocked.Increment(ref httpCount);
+                checkedCount = Interlocked.Increment(ref httpCount);
             }
 
-            // We must add httpCount so it will send an error to close the device
-            if (httpCount >= 253 && string.IsNullOrEmpty(DeviceIpAddress))
+            // We must add httpCount so it will send an error to close the device; only the check that reaches 253 sends it
+            if (checkedCount == 253 && string.IsNullOrEmpty(DeviceIpAddress))
             {
                 SearchDeviceChangeEvent.Invoke(null);
                 parallelLoopState?.Stop();
