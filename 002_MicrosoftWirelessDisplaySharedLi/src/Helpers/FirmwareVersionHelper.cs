@@ -482,7 +482,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             if (latestVersion is not null &&
                 latestReleaseDate is not null &&
                 packageSize is not null &&
-                DateTime.TryParseExact(latestReleaseDate.InnerText, DateFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out dateResult) &&
+                DateTime.TryParseExact(latestReleaseDate.InnerText, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateResult) &&
                 Version.TryParse(latestVersion.InnerText, out _) &&
                 int.TryParse(packageSize.InnerText, out int convertedPackageSize))
             {
