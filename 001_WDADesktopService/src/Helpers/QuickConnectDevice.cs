@@ -116,7 +116,17 @@ namespace WDADesktopService.Helpers
         {
             ProjectingResult projectFixedState = ProjectingResult.Fail;
 
-            var device = await DeviceInformation.CreateFromIdAsync(WhiteListDeviceId, new List<string>() { connectedProperty });
+            DeviceInformation device = null;
+            try
+            {
+                device = await DeviceInformation.CreateFromIdAsync(WhiteListDeviceId, new List<string>() { connectedProperty });
+            }
+            catch (Exception ex)
+            {
+                // An adapter id that can't be read is a failed projection, not an error for the caller
+                ModernLogging.Info(logFlag, "Projecting fails as the device can't be read: " + ex.ToString());
+            }
+
             if (device != null)
             {
                 try

@@ -52,11 +52,18 @@ namespace WDADesktopService.WDATasks
         private System.Windows.Threading.DispatcherTimer ShortcutTimeoutTimer = new System.Windows.Threading.DispatcherTimer();
 
         /// <summary>
-        /// While this or isDisconnecting is true, GetShortcutBusyState refuses new shortcut runs.
+        /// While this, isDisconnecting or isQuickConnectRunning is true, GetShortcutBusyState
+        /// refuses new shortcut runs.
         /// </summary>
         private bool isConnecting;
 
         private bool isDisconnecting;
+
+        /// <summary>
+        /// Set by the key event that starts a run and cleared when QuickConnect has ended, its
+        /// closing ten-second delay included.
+        /// </summary>
+        private bool isQuickConnectRunning;
 
         public QuickConnectShortcutTask()
         {
@@ -293,8 +300,8 @@ namespace WDADesktopService.WDATasks
 
         private bool GetShortcutBusyState()
         {
-            ModernLogging.Info(logFlagOfShortcut, $"GetShortcutBusyState: isConnecting {this.isConnecting}, isDisconnecting {this.isDisconnecting}.");
-            return this.isConnecting || this.isDisconnecting;
+            ModernLogging.Info(logFlagOfShortcut, $"GetShortcutBusyState: isConnecting {this.isConnecting}, isDisconnecting {this.isDisconnecting}, isQuickConnectRunning {this.isQuickConnectRunning}.");
+            return this.isConnecting || this.isDisconnecting || this.isQuickConnectRunning;
         }
 
         /// <summary>
@@ -327,14 +334,28 @@ namespace WDADesktopService.WDATasks
                         break;
                 }
 
-                // The lambda calls QuickConnect without awaiting it, so the new task ends at once
-                // while QuickConnect continues on its own.
+                // The run is marked busy here, before the next key event, so a key repeat cannot
+                // start a second one. A run that throws is logged and leaves nothing busy.
                 if (this.isWinKeyPressed && this.isShiftKeyPressed && this.isKKeyPressed  && !this.GetShortcutBusyState())
                 {
-                    Task newTask = new Task(() =>
+                    this.isQuickConnectRunning = true;
+                    Task newTask = new Task(async () =>
                     {
                         ModernLogging.Info(logFlagOfShortcut, $"Shortcut is pressed, quick connect.");
-                        this.QuickConnect();
+                        try
+                        {
+                            await this.QuickConnect();
+                        }
+                        catch (Exception ex)
+                        {
+                            ModernLogging.Error(logFlagOfShortcut, ex);
+                            this.isConnecting = false;
+                            this.isDisconnecting = false;
+                        }
+                        finally
+                        {
+                            this.isQuickConnectRunning = false;
+                        }
                     });
 
                     newTask.Start();
