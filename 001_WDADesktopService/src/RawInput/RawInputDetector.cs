@@ -60,11 +60,15 @@ namespace WDADesktopService.RawInput
         /// <remarks>If not keys are provided, all system-wide key events will be caught</remarks>
         public void SetFilterForKeyPressedEvent(params Keys[] keys)
         {
-            // An empty key list leaves the current filter as it was; otherwise the keys are copied
-            // into a new list that replaces it.
+            // An empty key list clears the filter; otherwise the keys are copied into a new list
+            // that replaces it.
             if (keys.Length != 0)
             {
                 RawInputDetector.keyboardDriver.KeysForEvent = new List<Keys>(keys);
+            }
+            else
+            {
+                RawInputDetector.keyboardDriver.KeysForEvent = null;
             }
         }
 
