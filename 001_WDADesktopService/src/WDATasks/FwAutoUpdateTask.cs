@@ -134,7 +134,6 @@ namespace WDADesktopService.WDATasks
                                             {
                                                 LocalSettingManager.FwAutoUpdateHeartbeat = checkHeartbeat2;
                                                 ModernLogging.Info(logFlag, string.Format("EXE takes the ownership, new heartbeat {0}. - Double check", checkHeartbeat2));
-                                                this.isDeviceAutoUpdated = true;
 
                                                 var firmwareFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(ConfigurationInfoBase.CurrentDevice.DownloadFirmwareFileName);
                                                 var signatureFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(ConfigurationInfoBase.CurrentDevice.DownloadSignatureFileName);
@@ -148,6 +147,7 @@ namespace WDADesktopService.WDATasks
 
                                                 if (!string.IsNullOrEmpty(provider.IPAddress))
                                                 {
+                                                    this.isDeviceAutoUpdated = true;
                                                     ModernLogging.Info(logFlag, ">>> Start fw update at " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
                                                     this.isFwUploadingTimeout = false;
@@ -286,6 +286,7 @@ namespace WDADesktopService.WDATasks
                             ModernLogging.Info(logFlag, "Update history of " + pendingRebootDevice.Name + ". The recorded Ver is " + pendingRebootDevice.NewVersion + " and device Ver is " + this.autoUpdateDevice.DeviceVersion);
                             this.UpdateAppHistory(this.autoUpdateDevice.DeviceVersion);
                             pendingRebootDeviceList.Remove(pendingRebootDevice);
+                            LocalSettingManager.PendingRebootDeviceList = Serialize(pendingRebootDeviceList);
                         }
                     }
                 }
