@@ -89,6 +89,7 @@ namespace WDADesktopService.WDATasks
             ModernLogging.Info(logFlag, "StopTask");
 
             QuickConnectDevice.DeviceStatusChangeEvent -= this.OnDeviceStatusChange;
+            this.confirmOutOfRangeTimer.Stop();
 
             this.quickConnectDevice.StopScanning();
 
