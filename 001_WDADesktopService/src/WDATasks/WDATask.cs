@@ -53,6 +53,8 @@ namespace WDADesktopService.WDATasks
         {
             if (TaskStatus.Created == this.Status)
             {
+                // Set before the action starts, so a fault the action reports is not overwritten
+                this.Status = TaskStatus.Running;
                 if (null != this.taskAction)
                 {
                     this.InternalTask = new Task(() =>
@@ -70,8 +72,6 @@ namespace WDADesktopService.WDATasks
 
                     this.InternalTask.Start();
                 }
-
-                this.Status = TaskStatus.Running;
             }
         }
 
