@@ -22,7 +22,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                         (source.Major == eqVersion.Major && source.Minor < eqVersion.Minor) ||
                         (source.Major == eqVersion.Major &&
                          source.Minor == eqVersion.Minor &&
-                         (source.Build < eqVersion.Build || source.Build == eqVersion.Build & isIncludeEqual)))
+                         (source.Build < eqVersion.Build || source.Build == eqVersion.Build & (source.Revision < eqVersion.Revision || source.Revision == eqVersion.Revision & isIncludeEqual))))
                     {
                         result = true;
                     }
