@@ -499,7 +499,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Telemetry
             bool isConnectionType = TelemetryDataManager.GetRecordData<bool>(Keys.ConnectionType);
 
             //http搜索成功时，是否连接WiFi
-            bool isWifiStatus = TelemetryDataManager.GetRecordData<bool>(Keys.ConnectionType);
+            bool isWifiStatus = TelemetryDataManager.GetRecordData<bool>(Keys.WiFiStatus);
 
             ModernLogging.Debug(nameof(SearchDeviceSucceed));
 
