@@ -45,7 +45,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
 
         private static bool networkConnectivity;
         private static Dictionary<string, DownloadState> allDownloadFileState = new Dictionary<string, DownloadState>();
-        private object downloadFileStateLock = new object();
+        private static object downloadFileStateLock = new object();
         private DownloadPackageInformation latestDownloadPackageData;
         private int totalDownloadedFirmwareSize;
         #endregion
@@ -112,7 +112,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
 
         public async Task DownloadFile(string fileName, string downloadUrl, int checkFileSize,bool forceDownloadNewFile, int downloadBufferSize = 1024)
         {
-            lock (allDownloadFileState)
+            lock (downloadFileStateLock)
             {
                 if (allDownloadFileState.ContainsKey(downloadUrl) && allDownloadFileState[downloadUrl] == DownloadState.Downloading)
                 {
