@@ -152,7 +152,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                     foreach (XmlElement r in releaseNodes)
                     {
                         var releaseLanguage = new System.Globalization.CultureInfo(r.GetAttributeNode(FirmwareReleaseLanguageKey).Value);
-                        if (releaseLanguage.Equals(right) || releaseLanguage.Parent.Equals(right))
+                        if (releaseLanguage.Equals(right) || releaseLanguage.Parent.Equals(right) || releaseLanguage.Equals(right.Parent))
                         {
                             releaseDescription = r.InnerText;
                             break;
@@ -212,6 +212,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
         {
             var httpClient = new HttpClient();
             var response = (await httpClient.GetAsync(url));
+            response.EnsureSuccessStatusCode();
             var fileContent = await response.Content.ReadAsStringAsync();
 
             StorageFile htmlFile = null;
