@@ -16,10 +16,14 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
         {
             T result;
 
-            var xmlStream = await xmlFile.OpenAsync(FileAccessMode.Read);
-            var reader = new XmlSerializer(typeof(T));
-            XmlReader xmlReader = XmlReader.Create(xmlStream.AsStreamForRead());
-            result = (T)reader.Deserialize(xmlReader);
+            using (var xmlStream = await xmlFile.OpenAsync(FileAccessMode.Read))
+            {
+                var reader = new XmlSerializer(typeof(T));
+                using (XmlReader xmlReader = XmlReader.Create(xmlStream.AsStreamForRead()))
+                {
+                    result = (T)reader.Deserialize(xmlReader);
+                }
+            }
 
             return result;
         }
