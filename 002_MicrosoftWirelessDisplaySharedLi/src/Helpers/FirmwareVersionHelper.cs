@@ -148,7 +148,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
         {
             this.currentDeviceType = type;
             this.localSetting = LocalSettingManager.GetInstance(ConfigurationInfoBase.GetConfigByVersionType(type));
-            this.fileHelper = new FileHelper(this.localSetting, (networkChanged) => { return; });
+            this.fileHelper = new FileHelper(this.localSetting, (networkChanged) => { Windows.Networking.Connectivity.NetworkInformation.NetworkStatusChanged += networkChanged; });
             this.fileHelper.DownloadContentChangeEvent += this.Instance_DownloadContentChangeEvent;
         }
 
@@ -293,12 +293,14 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                                   EmptyVersion :
                                   versionHelperInfoLatestFirmwareVersion;
 
-            // Discard an unfinished download when a newer version is in the cloud.
+            // Discard an unfinished download when a newer version is in the cloud; the download then starts anew.
+            bool isUnfinishedDownloadDiscarded = false;
             if (doesCachedDownloadFileExist &&
                 this.IsNewVersionInCloud(cloudVersion, localFirmwareCachedVersion, dongleVersion))
             {
                 await this.DeleteDownloadedFirmwareImage();
                 this.LocalCachedFirmwareVersion = null;
+                isUnfinishedDownloadDiscarded = true;
             }
 
             // If new version exists, need download new firmware image.
@@ -337,7 +339,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                 if (!isRunInBackgroundTask &&
                     (DateTime.Now - LocalSettingManager.FWUpdateBackgroundTaskHeartbeat.Date).TotalHours > 120)
                 {
-                    this.BeginDownloadFirmware(false);
+                    this.BeginDownloadFirmware(isUnfinishedDownloadDiscarded);
                 }
             }
 
