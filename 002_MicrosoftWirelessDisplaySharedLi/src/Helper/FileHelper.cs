@@ -166,6 +166,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                     }
                     await Task.Delay(10000);
                 }
+                SetDownloadFileState(downloadUrl, DownloadState.Canceled);
             }
             catch(Exception ex)
             {
