@@ -182,7 +182,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                     if (received_byte_array != null)
                     {
                         DeviceHeartbeatData udpData1;
-                        if (UpdateHeartbeat(Encoding.UTF8.GetString(received_byte_array, 0, received_byte_array.Length), out udpData1))
+                        if (UpdateHeartbeat(Encoding.UTF8.GetString(received_byte_array, 0, received_byte_array.Length), out udpData1) && udpData1 != null)
                         {
                             //IP address update after update state
                             LocalSettingManager.LastestUDPIPAddress = udpData1.IPAddress;
