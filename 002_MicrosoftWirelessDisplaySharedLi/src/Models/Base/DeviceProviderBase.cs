@@ -99,7 +99,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
                 }
                 else
                     retData.Version = retVersionStr;
-                if(retJsonData.ContainsKey("Type"))
+                if(retJsonData.ContainsKey("Type") && !string.IsNullOrEmpty(retJsonData["Type"]))
                     retData.Type = retJsonData["Type"];
                 else
                     retData.Type = "Type_S";
