@@ -135,8 +135,9 @@ namespace WDADesktopService.WDATasks
                                                 LocalSettingManager.FwAutoUpdateHeartbeat = checkHeartbeat2;
                                                 ModernLogging.Info(logFlag, string.Format("EXE takes the ownership, new heartbeat {0}. - Double check", checkHeartbeat2));
 
-                                                var firmwareFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(ConfigurationInfoBase.CurrentDevice.DownloadFirmwareFileName);
-                                                var signatureFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(ConfigurationInfoBase.CurrentDevice.DownloadSignatureFileName);
+                                                // The files checked above, named by this adapter's own configuration
+                                                var firmwareFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(firmwareFileName);
+                                                var signatureFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(signatureFileName);
                                                 var files = new Dictionary<string, byte[]>
                                                 {
                                                     { firmwareFileName, firmwareFileContent },
