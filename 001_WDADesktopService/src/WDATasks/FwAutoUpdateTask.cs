@@ -92,7 +92,8 @@ namespace WDADesktopService.WDATasks
 
             if (this.Status == TaskStatus.Running)
             {
-                if (autoUpdateDevice.IsConnected)
+                // Only the approved adapter is updated; a Connected report comes from any adapter
+                if (autoUpdateDevice.IsConnected && autoUpdateDevice.WhiteListDeviceId?.Contains(autoUpdateDevice.MacAddress) == true)
                 {
                     ModernLogging.Info(logFlag, "Device is connected. Begin.");
 
