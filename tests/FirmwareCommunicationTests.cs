@@ -73,19 +73,6 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
             Assert.Equal("{\"ErrorCode\":0,\"Action\":\"GetVersion\"}", result.Response);
         }
 
-        private sealed class LogCollector : EventListener
-        {
-            public List<string> Messages { get; } = new List<string>();
-
-            protected override void OnEventWritten(EventWrittenEventArgs eventData)
-            {
-                lock (this.Messages)
-                {
-                    this.Messages.Add(eventData.Payload.Count > 0 ? eventData.Payload[0] as string : null);
-                }
-            }
-        }
-
         [Fact]
         public async Task PostSendsPasswordsToTheAdapterButLogsThemMasked()
         {
@@ -98,7 +85,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
 
             bool wasEnabled = ModernLogging.EnableLog;
             (string Response, string Query, string Body) result;
-            using (var collector = new LogCollector())
+            using (var collector = new SharedRulesTests.CollectingListener())
             {
                 collector.EnableEvents(ModernLogging.Log, EventLevel.Informational);
                 try
@@ -113,9 +100,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
 
                 Assert.Equal("?Action=ChangePassword&OldPassword=old-secret-1&NewPassword=new-secret-2", result.Query);
                 List<string> logged;
-                lock (collector.Messages)
+                lock (collector.Events)
                 {
-                    logged = collector.Messages.Where(m => m != null && m.Contains("Action=ChangePassword")).ToList();
+                    logged = collector.Events.Select(e => e.Payload.Count > 0 ? e.Payload[0] as string : null)
+                        .Where(m => m != null && m.Contains("Action=ChangePassword")).ToList();
                 }
 
                 Assert.Single(logged);

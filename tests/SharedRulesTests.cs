@@ -62,7 +62,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Tests
             Assert.InRange(elapsed, 50, 10000);
         }
     
-        private sealed class CollectingListener : EventListener
+        internal sealed class CollectingListener : EventListener
         {
             public List<EventWrittenEventArgs> Events { get; } = new List<EventWrittenEventArgs>();
 
