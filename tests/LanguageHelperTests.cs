@@ -57,7 +57,7 @@ namespace WDADesktopService.Tests
         [MemberData(nameof(AllLanguageIds))]
         public void LanguageDictionaryHoldsTheKeysTheCodeReads(string id)
         {
-            string path = Path.Combine(FindRepositoryRoot(), "001_WDADesktopService", "src", "Resource", "Language", id, "Resources.xaml");
+            string path = Path.Combine(FindRepositoryRoot(), "WDADesktopService", "Resource", "Language", id, "Resources.xaml");
             Assert.True(File.Exists(path), path);
 
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
@@ -86,7 +86,7 @@ namespace WDADesktopService.Tests
         private static string FindRepositoryRoot()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "001_WDADesktopService")))
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "WDADesktopService")))
             {
                 dir = dir.Parent;
             }
