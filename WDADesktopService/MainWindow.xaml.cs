@@ -1,12 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Media;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using Microsoft.ApplicationInsights;
+using Microsoft.WirelessDisplay.Helpers.Telemetry;
+using Microsoft.WirelessDisplay.SharedLibrary.Common;
+using Microsoft.WirelessDisplay.SharedLibrary.Helper;
+using Microsoft.WirelessDisplay.SharedLibrary.Helpers;
+using Microsoft.WirelessDisplay.SharedLibrary.Logging;
+using Microsoft.WirelessDisplay.SharedLibrary.Models.Base;
+using Microsoft.WirelessDisplay.SharedLibrary.Telemetry;
+using WDADesktopService.Helpers;
+using WDADesktopService.ViewModels;
+using WDADesktopService.WdaServiceStates;
+using Windows.ApplicationModel.AppService;
+using Windows.System;
+
 namespace WDADesktopService {
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
-        private WDADesktopService.ViewModels.MainWindowViewModel context;
+    public partial class MainWindow : Window {
+        private MainWindowViewModel context;
         private double currentLeftWindowMove;
-        private System.Windows.Threading.DispatcherTimer notificationHideTimer = new System.Windows.Threading.DispatcherTimer();
-        private System.Windows.Threading.DispatcherTimer timerUserClose;
-        private System.Windows.Threading.DispatcherTimer timerShow;
-        private System.Windows.Threading.DispatcherTimer timerAutoClose;
-        private bool isWindowsOpen;
+        private DispatcherTimer notificationHideTimer = new DispatcherTimer();
+        private DispatcherTimer timerUserClose;
+        private DispatcherTimer timerShow;
+        private DispatcherTimer timerAutoClose;
+        private bool isWindowOpen;
         private int moveIndexUserClose;
 
         public MainWindow() {
@@ -14,105 +38,105 @@ namespace WDADesktopService {
         }
 
         private async void Initialize() {
-            Microsoft.WirelessDisplay.Helpers.Telemetry.WDATelemetryClient.Initialize(new System.Action<object>(data => {
-                Microsoft.ApplicationInsights.TelemetryClient telemetryClient = data as Microsoft.ApplicationInsights.TelemetryClient;
+            WDATelemetryClient.Initialize(data => {
+                TelemetryClient telemetryClient = data as TelemetryClient;
                 if (telemetryClient != null) {
                     telemetryClient.Context.Cloud.RoleInstance = "N/A";
                 }
-            }));
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("AppVersion", Microsoft.WirelessDisplay.SharedLibrary.Helpers.OperationSystemHelper.ApplicationVersion);
-            Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.SubscribeSettingChanges(new System.Collections.Generic.List<string>() { "IsTelemetryPopup" }, OnLocalSettingsChanged);
-            notificationHideTimer.Interval = System.TimeSpan.FromSeconds(5);
+            });
+            TelemetryDataManager.SetRecordData("AppVersion", OperationSystemHelper.ApplicationVersion);
+            LocalSettingManager.SubscribeSettingChanges(new List<string>() { "IsTelemetryPopup" }, OnLocalSettingsChanged);
+            notificationHideTimer.Interval = TimeSpan.FromSeconds(5);
             notificationHideTimer.Tick += HideNotificationTimer_Tick;
-            context = new WDADesktopService.ViewModels.MainWindowViewModel(ref notificationHideTimer);
+            context = new MainWindowViewModel(ref notificationHideTimer);
             context.PropertyChanged += Context_PropertyChanged;
             this.DataContext = context;
             this.Width = 360;
-            Left = System.Windows.SystemParameters.WorkArea.Width - this.Width;
+            Left = SystemParameters.WorkArea.Width - this.Width;
             this.Height = 152;
-            Top = System.Windows.SystemParameters.WorkArea.Height - this.Height - 8;
+            Top = SystemParameters.WorkArea.Height - this.Height - 8;
             InitializeComponent();
-            MainGrid.Margin = new System.Windows.Thickness(this.Width, 0, 0, 0);
-            await Microsoft.WirelessDisplay.SharedLibrary.Models.Base.ConfigurationInfoBase.Initialize();
-            Microsoft.WirelessDisplay.SharedLibrary.Helper.DeviceHeartbeatManager.UDPConnectionCreateEvent += DeviceHeartbeatManager_UDPConnectionCreateEvent;
-            Microsoft.WirelessDisplay.SharedLibrary.Helper.DeviceHeartbeatManager.DesktopBridgeBeginWatch(true, 5, 5);
-            WDADesktopService.WdaServiceStates.QuickConnectStateManager.Initialize(context);
-            WDADesktopService.Helpers.WDATaskEngine.Initialize(this);
-            WDADesktopService.Helpers.WDATaskEngine.GetInstance().Run();
+            MainGrid.Margin = new Thickness(this.Width, 0, 0, 0);
+            await ConfigurationInfoBase.Initialize();
+            DeviceHeartbeatManager.UDPConnectionCreateEvent += DeviceHeartbeatManager_UDPConnectionCreateEvent;
+            DeviceHeartbeatManager.DesktopBridgeBeginWatch(true, 5, 5);
+            QuickConnectStateManager.Initialize(context);
+            WDATaskEngine.Initialize(this);
+            WDATaskEngine.GetInstance().Run();
         }
 
-        private void Context_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+        private void Context_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             if (e.PropertyName.Equals("IsMainWindowVisible")) {
-                if (context.IsMainWindowVisible && !isWindowsOpen) {
-                    isWindowsOpen = true;
+                if (context.IsMainWindowVisible && !isWindowOpen) {
+                    isWindowOpen = true;
                     PlayWindowShow();
                     return;
                 }
-                if (!context.IsMainWindowVisible && isWindowsOpen) {
-                    isWindowsOpen = false;
+                if (!context.IsMainWindowVisible && isWindowOpen) {
+                    isWindowOpen = false;
                     PlayAutoClose();
                 }
             }
         }
 
-        private void OnLocalSettingsChanged(System.Collections.Generic.List<string> changedKeys) {
+        private void OnLocalSettingsChanged(List<string> changedKeys) {
             if (changedKeys.Contains("IsTelemetryPopup")) {
-                bool isEnabled = Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.IsTelemetryPopup.GetValueOrDefault();
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryHelper.Instance.SetTelemetryEnable(isEnabled);
-                Microsoft.WirelessDisplay.SharedLibrary.Logging.ModernLogging.Info(new object[] { string.Format("Customer {0} telemetry.", isEnabled ? "enable" : "disable") });
+                bool isEnabled = LocalSettingManager.IsTelemetryPopup.GetValueOrDefault();
+                TelemetryHelper.Instance.SetTelemetryEnable(isEnabled);
+                ModernLogging.Info(string.Format("Customer {0} telemetry.", isEnabled ? "enable" : "disable"));
             }
         }
 
-        private void DeviceHeartbeatManager_UDPConnectionCreateEvent(Windows.ApplicationModel.AppService.AppServiceConnection conn) {
-            conn.ServiceClosed += Microsoft.WirelessDisplay.SharedLibrary.Helper.DeviceHeartbeatManager.CloseUDPAppServiceConnection;
+        private void DeviceHeartbeatManager_UDPConnectionCreateEvent(AppServiceConnection conn) {
+            conn.ServiceClosed += DeviceHeartbeatManager.CloseUDPAppServiceConnection;
         }
 
-        private async void ConnectButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-            WDADesktopService.Helpers.QuickConnectDevice device = WDADesktopService.Helpers.QuickConnectDevice.GetInstance();
-            WDADesktopService.WdaServiceStates.QuickConnectStateManager stateMgr = WDADesktopService.WdaServiceStates.QuickConnectStateManager.GetInstance();
-            if (stateMgr.GetState() is WDADesktopService.WdaServiceStates.ReadyForNotificationAndShortcutState) {
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.QCNotificationPopUpAction.Connect);
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.QuickConnectDeviceTelemetryName);
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendQCNotificationPopUp();
+        private async void ConnectButton_Click(object sender, RoutedEventArgs e) {
+            QuickConnectDevice device = QuickConnectDevice.GetInstance();
+            QuickConnectStateManager stateMgr = QuickConnectStateManager.GetInstance();
+            if (stateMgr.GetState() is ReadyForNotificationAndShortcutState) {
+                TelemetryDataManager.SetRecordData("PopUpAction", TelemetryInfo.QCNotificationPopUpAction.Connect);
+                TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
+                TelemetryDataManager.SetRecordData("ActiveAdapterID", LocalSettingManager.QuickConnectDeviceTelemetryName);
+                TelemetryInfo.SendQCNotificationPopUp();
             }
             string name = device.DeviceName;
-            stateMgr.SetState(new WDADesktopService.WdaServiceStates.ConnectingState(), name);
+            stateMgr.SetState(new ConnectingState(), name);
             stateMgr.UpdateUI();
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ProjectCompleteInMiliSeconds", false);
-            WDADesktopService.Helpers.ProjectingResult result = await device.StartProjecting();
-            if (result == WDADesktopService.Helpers.ProjectingResult.Success) {
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("NotificationProjectResult", 0);
-                stateMgr.SetState(new WDADesktopService.WdaServiceStates.ConnectedState(), name);
+            TelemetryDataManager.RecordTime("ProjectCompleteInMiliSeconds", false);
+            ProjectingResult result = await device.StartProjecting();
+            if (result == ProjectingResult.Success) {
+                TelemetryDataManager.SetRecordData("NotificationProjectResult", 0);
+                stateMgr.SetState(new ConnectedState(), name);
                 stateMgr.UpdateUI();
             } else {
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("NotificationProjectResult", 1);
-                stateMgr.SetState(new WDADesktopService.WdaServiceStates.ConnectFailAsNoDeviceState(), name);
+                TelemetryDataManager.SetRecordData("NotificationProjectResult", 1);
+                stateMgr.SetState(new ConnectFailAsNoDeviceState(), name);
                 stateMgr.UpdateUI();
             }
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ProjectCompleteInMiliSeconds", true);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.QuickConnectDeviceTelemetryName);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendQCNotificationProject();
+            TelemetryDataManager.RecordTime("ProjectCompleteInMiliSeconds", true);
+            TelemetryDataManager.SetRecordData("ActiveAdapterID", LocalSettingManager.QuickConnectDeviceTelemetryName);
+            TelemetryInfo.SendQCNotificationProject();
         }
 
-        private void QuickConnectDismissButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-            if (WDADesktopService.WdaServiceStates.QuickConnectStateManager.GetInstance().GetState() is WDADesktopService.WdaServiceStates.ReadyForNotificationAndShortcutState) {
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.QCNotificationPopUpAction.Dismiss);
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.QuickConnectDeviceTelemetryName);
-                Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendQCNotificationPopUp();
+        private void QuickConnectDismissButton_Click(object sender, RoutedEventArgs e) {
+            if (QuickConnectStateManager.GetInstance().GetState() is ReadyForNotificationAndShortcutState) {
+                TelemetryDataManager.SetRecordData("PopUpAction", TelemetryInfo.QCNotificationPopUpAction.Dismiss);
+                TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
+                TelemetryDataManager.SetRecordData("ActiveAdapterID", LocalSettingManager.QuickConnectDeviceTelemetryName);
+                TelemetryInfo.SendQCNotificationPopUp();
             }
-            context.NotificationDismissTime = System.DateTimeOffset.Now;
-            int dismissCount = Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.DismissNotificationCount;
+            context.NotificationDismissTime = DateTimeOffset.Now;
+            int dismissCount = LocalSettingManager.DismissNotificationCount;
             if (dismissCount >= 1) {
                 CloseMainWindow(false);
                 return;
             }
-            Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.DismissNotificationCount = dismissCount + 1;
+            LocalSettingManager.DismissNotificationCount = dismissCount + 1;
             context.IsConnectButtonVisible = false;
             context.IsDismissButtonVisible = false;
             context.IsProgressBarVisible = false;
-            context.Content = WDADesktopService.Helpers.LanguageHelper.GetLanguage("IDS_ConnectLater");
+            context.Content = LanguageHelper.GetLanguage("IDS_ConnectLater");
             context.IsOkButtonVisible = true;
             context.NotificationVisibleSeconds = 10;
             context.IsMainWindowVisible = true;
@@ -124,65 +148,65 @@ namespace WDADesktopService {
             }
         }
 
-        private void HideNotificationTimer_Tick(object sender, System.EventArgs e) {
+        private void HideNotificationTimer_Tick(object sender, EventArgs e) {
             if (context.IsMainWindowVisible) {
-                WDADesktopService.WdaServiceStates.IQuickConnectState state = WDADesktopService.WdaServiceStates.QuickConnectStateManager.GetInstance().GetState();
-                if (state is WDADesktopService.WdaServiceStates.ReadyForNotificationAndShortcutState) {
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.QCNotificationPopUpAction.Miss);
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Common.LocalSettingManager.QuickConnectDeviceTelemetryName);
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendQCNotificationPopUp();
-                } else if (state is WDADesktopService.WdaServiceStates.PendingRebootState) {
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.FwRestartNotificationPopUpAction.Miss);
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Models.Base.ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
-                    Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendFwRestartNotificationPopUp();
+                IQuickConnectState state = QuickConnectStateManager.GetInstance().GetState();
+                if (state is ReadyForNotificationAndShortcutState) {
+                    TelemetryDataManager.SetRecordData("PopUpAction", TelemetryInfo.QCNotificationPopUpAction.Miss);
+                    TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
+                    TelemetryDataManager.SetRecordData("ActiveAdapterID", LocalSettingManager.QuickConnectDeviceTelemetryName);
+                    TelemetryInfo.SendQCNotificationPopUp();
+                } else if (state is PendingRebootState) {
+                    TelemetryDataManager.SetRecordData("PopUpAction", TelemetryInfo.FwRestartNotificationPopUpAction.Miss);
+                    TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
+                    TelemetryDataManager.SetRecordData("ActiveAdapterID", ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
+                    TelemetryInfo.SendFwRestartNotificationPopUp();
                 }
                 CloseMainWindow(true);
             }
         }
 
-        private void Window_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e) {
+        private void Window_MouseEnter(object sender, MouseEventArgs e) {
             notificationHideTimer.Stop();
         }
 
-        private void Window_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e) {
+        private void Window_MouseLeave(object sender, MouseEventArgs e) {
             notificationHideTimer.Start();
         }
 
-        private void RebootButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.FwRestartNotificationPopUpAction.RestartNow);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Models.Base.ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendFwRestartNotificationPopUp();
-            Microsoft.WirelessDisplay.SharedLibrary.Models.Base.DeviceProviderBase.CreateDeviceProviderByDeviceType(WDADesktopService.Helpers.QuickConnectDevice.GetInstance().DeviceType).Reboot();
+        private void RebootButton_Click(object sender, RoutedEventArgs e) {
+            TelemetryDataManager.SetRecordData("PopUpAction", TelemetryInfo.FwRestartNotificationPopUpAction.RestartNow);
+            TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
+            TelemetryDataManager.SetRecordData("ActiveAdapterID", ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
+            TelemetryInfo.SendFwRestartNotificationPopUp();
+            DeviceProviderBase.CreateDeviceProviderByDeviceType(QuickConnectDevice.GetInstance().DeviceType).Reboot();
             CloseMainWindow(false);
         }
 
-        private void MainWindow_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e) {
-            Top = System.Windows.SystemParameters.WorkArea.Height - this.ActualHeight - 8;
+        private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e) {
+            Top = SystemParameters.WorkArea.Height - this.ActualHeight - 8;
         }
 
-        private void Window_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
-            if (WDADesktopService.WdaServiceStates.QuickConnectStateManager.GetInstance().GetState() is WDADesktopService.WdaServiceStates.ConnectFailAsNoDeviceState) {
+        private void Window_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
+            if (QuickConnectStateManager.GetInstance().GetState() is ConnectFailAsNoDeviceState) {
                 try {
-                    var launchOperation = Windows.System.Launcher.LaunchUriAsync(new System.Uri("ms-settings-connectabledevices:devicediscovery"));
+                    Launcher.LaunchUriAsync(new Uri("ms-settings-connectabledevices:devicediscovery"));
                     CloseMainWindow(true);
-                } catch (System.Exception ex) {
-                    Microsoft.WirelessDisplay.SharedLibrary.Logging.ModernLogging.Error(new object[] { "Window_MouseLeftButtonUp, LaunchUriAsync:", ex });
+                } catch (Exception ex) {
+                    ModernLogging.Error("Window_MouseLeftButtonUp, LaunchUriAsync:", ex);
                 }
             }
         }
 
-        private void OkButton_Click(object sender, System.Windows.RoutedEventArgs e) {
+        private void OkButton_Click(object sender, RoutedEventArgs e) {
             CloseMainWindow(false);
         }
 
-        private void FwUpdateDismissButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("PopUpAction", Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.FwRestartNotificationPopUpAction.Dismiss);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryDataManager.SetRecordData("ActiveAdapterID", Microsoft.WirelessDisplay.SharedLibrary.Models.Base.ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
-            Microsoft.WirelessDisplay.SharedLibrary.Telemetry.TelemetryInfo.SendFwRestartNotificationPopUp();
+        private void FwUpdateDismissButton_Click(object sender, RoutedEventArgs e) {
+            TelemetryDataManager.SetRecordData("PopUpAction", TelemetryInfo.FwRestartNotificationPopUpAction.Dismiss);
+            TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", true);
+            TelemetryDataManager.SetRecordData("ActiveAdapterID", ConfigurationInfoBase.CurrentDeviceConfig.TelemetryName);
+            TelemetryInfo.SendFwRestartNotificationPopUp();
             CloseMainWindow(false);
         }
 
@@ -196,91 +220,91 @@ namespace WDADesktopService {
         }
 
         private async void PlayUserClose() {
-            await this.Dispatcher.BeginInvoke(new System.Action(async () => {
+            await this.Dispatcher.BeginInvoke(new Action(async () => {
                 moveIndexUserClose = 0;
-                System.Windows.Media.Animation.Storyboard storyboard = this.Resources["StoryboardUserClose"] as System.Windows.Media.Animation.Storyboard;
+                Storyboard storyboard = this.Resources["StoryboardUserClose"] as Storyboard;
                 if (storyboard != null) {
                     storyboard.Begin(this);
                 }
-                await System.Threading.Tasks.Task.Delay(200);
+                await Task.Delay(200);
                 if (timerUserClose == null) {
-                    timerUserClose = new System.Windows.Threading.DispatcherTimer();
-                    timerUserClose.Interval = System.TimeSpan.FromMilliseconds(1);
+                    timerUserClose = new DispatcherTimer();
+                    timerUserClose.Interval = TimeSpan.FromMilliseconds(1);
                     timerUserClose.Tick += DispatcherTimerUserClose_Tick;
                 }
                 timerUserClose.Start();
-            }), System.Windows.Threading.DispatcherPriority.Normal);
+            }), DispatcherPriority.Normal);
         }
 
         private void PlayAutoClose() {
-            this.Dispatcher.BeginInvoke(new System.Action(() => {
+            this.Dispatcher.BeginInvoke(new Action(() => {
                 if (timerAutoClose == null) {
-                    timerAutoClose = new System.Windows.Threading.DispatcherTimer();
-                    timerAutoClose.Interval = System.TimeSpan.FromMilliseconds(1);
+                    timerAutoClose = new DispatcherTimer();
+                    timerAutoClose.Interval = TimeSpan.FromMilliseconds(1);
                     timerAutoClose.Tick += DispatcherTimerAutoClose_Tick;
                 }
                 currentLeftWindowMove = 0;
                 timerAutoClose.Start();
-            }), System.Windows.Threading.DispatcherPriority.Normal);
+            }), DispatcherPriority.Normal);
         }
 
         private void PlayWindowShow() {
-            this.Dispatcher.BeginInvoke(new System.Action(async () => {
-                MainGrid.Margin = new System.Windows.Thickness(this.Width, 0, 0, 0);
+            this.Dispatcher.BeginInvoke(new Action(async () => {
+                MainGrid.Margin = new Thickness(this.Width, 0, 0, 0);
                 this.Opacity = 0;
-                this.Visibility = System.Windows.Visibility.Visible;
-                System.Windows.Media.Animation.Storyboard storyboard = this.Resources["StoryboardWindowPopup"] as System.Windows.Media.Animation.Storyboard;
+                this.Visibility = Visibility.Visible;
+                Storyboard storyboard = this.Resources["StoryboardWindowPopup"] as Storyboard;
                 if (storyboard != null) {
                     storyboard.Begin(this);
-                    System.Media.SoundPlayer soundPlayer = new System.Media.SoundPlayer(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("WDADesktopService.Sounds.WindowsNotifyEmail.wav"));
+                    SoundPlayer soundPlayer = new SoundPlayer(Assembly.GetExecutingAssembly().GetManifestResourceStream("WDADesktopService.Sounds.WindowsNotifyEmail.wav"));
                     soundPlayer.Play();
-                    await System.Threading.Tasks.Task.Delay(500);
+                    await Task.Delay(500);
                     currentLeftWindowMove = this.Width;
-                    Left = System.Windows.SystemParameters.WorkArea.Width - this.Width;
-                    Top = System.Windows.SystemParameters.WorkArea.Height - this.Height - 8;
+                    Left = SystemParameters.WorkArea.Width - this.Width;
+                    Top = SystemParameters.WorkArea.Height - this.Height - 8;
                     this.Opacity = 1;
                     if (timerShow == null) {
-                        timerShow = new System.Windows.Threading.DispatcherTimer();
-                        timerShow.Interval = System.TimeSpan.FromMilliseconds(1);
+                        timerShow = new DispatcherTimer();
+                        timerShow.Interval = TimeSpan.FromMilliseconds(1);
                         timerShow.Tick += DispatcherTimerShow_Tick;
                     }
                     timerShow.Start();
                 }
-            }), System.Windows.Threading.DispatcherPriority.Normal);
+            }), DispatcherPriority.Normal);
         }
 
-        private void DispatcherTimerAutoClose_Tick(object sender, System.EventArgs e) {
-            if (Left < System.Windows.SystemParameters.WorkArea.Width - this.Width) {
+        private void DispatcherTimerAutoClose_Tick(object sender, EventArgs e) {
+            if (Left < SystemParameters.WorkArea.Width - this.Width) {
                 Left += 2;
                 return;
             }
             if (currentLeftWindowMove <= this.Width) {
                 currentLeftWindowMove += this.Width / 20;
-                MainGrid.Margin = new System.Windows.Thickness(currentLeftWindowMove, 0, 0, 0);
+                MainGrid.Margin = new Thickness(currentLeftWindowMove, 0, 0, 0);
                 return;
             }
             timerAutoClose.Stop();
             this.Opacity = 0;
-            MainGrid.Margin = new System.Windows.Thickness(this.Width, 0, 0, 0);
-            isWindowsOpen = false;
+            MainGrid.Margin = new Thickness(this.Width, 0, 0, 0);
+            isWindowOpen = false;
             context.IsMainWindowVisible = false;
-            this.Visibility = System.Windows.Visibility.Collapsed;
+            this.Visibility = Visibility.Collapsed;
         }
 
-        private void DispatcherTimerShow_Tick(object sender, System.EventArgs e) {
+        private void DispatcherTimerShow_Tick(object sender, EventArgs e) {
             if (currentLeftWindowMove >= 8) {
                 currentLeftWindowMove -= this.Width / 20;
-                MainGrid.Margin = new System.Windows.Thickness(currentLeftWindowMove, 0, 0, 0);
+                MainGrid.Margin = new Thickness(currentLeftWindowMove, 0, 0, 0);
                 return;
             }
-            if (Left > System.Windows.SystemParameters.WorkArea.Width - this.Width - 8) {
+            if (Left > SystemParameters.WorkArea.Width - this.Width - 8) {
                 Left -= 1.5;
                 return;
             }
             timerShow.Stop();
         }
 
-        private void DispatcherTimerUserClose_Tick(object sender, System.EventArgs e) {
+        private void DispatcherTimerUserClose_Tick(object sender, EventArgs e) {
             if (moveIndexUserClose < 10) {
                 Top -= 10;
                 if (this.Opacity - 0.1 >= 0) {
@@ -289,10 +313,10 @@ namespace WDADesktopService {
             } else {
                 timerUserClose.Stop();
                 this.Opacity = 0;
-                MainGrid.Margin = new System.Windows.Thickness(this.Width, 0, 0, 0);
-                isWindowsOpen = false;
+                MainGrid.Margin = new Thickness(this.Width, 0, 0, 0);
+                isWindowOpen = false;
                 context.IsMainWindowVisible = false;
-                this.Visibility = System.Windows.Visibility.Collapsed;
+                this.Visibility = Visibility.Collapsed;
             }
             moveIndexUserClose++;
         }
