@@ -103,8 +103,7 @@ namespace WDADesktopService.RawInput
             var devBroadcastDeviceInterfacePtr = IntPtr.Zero;
             try
             {
-                var tempStruct = typeof(BroadcastDeviceInterface);
-                devBroadcastDeviceInterfacePtr = Marshal.AllocHGlobal(Marshal.SizeOf(tempStruct));
+                devBroadcastDeviceInterfacePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BroadcastDeviceInterface)));
                 Marshal.StructureToPtr(devBroadcastDeviceInterface, devBroadcastDeviceInterfacePtr, false);
                 result = Win32.RegisterDeviceNotification(parent, devBroadcastDeviceInterfacePtr, DeviceNotification.DEVICE_NOTIFY_WINDOW_HANDLE);
             }
