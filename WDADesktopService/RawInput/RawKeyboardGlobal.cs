@@ -1,6 +1,6 @@
 /*
  * Sealed keyboard reader that adds nothing to RawKeyboard. The constructor passes the window
- * handle and the ignore flag unchanged to the base.
+ * handle and the foreground-only flag unchanged to the base.
  */
 using System;
 using Microsoft.WirelessDisplay.SharedLibrary.Logging;
@@ -13,7 +13,7 @@ namespace WDADesktopService.RawInput
     public sealed class RawKeyboardGlobal : RawKeyboard
     {
         #region Constructors
-        public RawKeyboardGlobal(IntPtr handle, bool ignore) : base(handle, ignore)
+        public RawKeyboardGlobal(IntPtr handle, bool captureOnlyInForeground) : base(handle, captureOnlyInForeground)
         {
         }
         #endregion // Constructors
