@@ -13,7 +13,7 @@ namespace WDADesktopService.WdaServiceStates
         {
             viewModel.Title = parameter as string;
             viewModel.IsTitleVisible = true;
-            viewModel.Content = LanguageHelper.GetLanguage("IDS_Connected"); ;
+            viewModel.Content = LanguageHelper.GetLanguage("IDS_Connected");
             viewModel.IsContentVisible = true;
             viewModel.IsContentEmphasizeVisible = false;
             viewModel.IsMainWindowVisible = false;
