@@ -57,11 +57,11 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
         {
             if (!instance.ContainsKey(deviceInfo.FirmwareID))
             {
-                LocalSettingManager example = new LocalSettingManager();
-                example.isFirmwareDownloadingSettingKey = deviceInfo.GetConfigurationValue(DeviceConfigData.ConfigurationType.IsFirmwareDownloadingSettingKey);
-                example.totalFirmwareFileSizeSettingKey = deviceInfo.GetConfigurationValue(DeviceConfigData.ConfigurationType.TotalFirmwareFileSizeSettingKey);
-                example.localCachedFirmwareVersionKey = deviceInfo.GetConfigurationValue(DeviceConfigData.ConfigurationType.LocalCachedFirmwareVersion);
-                instance.Add(deviceInfo.FirmwareID, example);
+                LocalSettingManager manager = new LocalSettingManager();
+                manager.isFirmwareDownloadingSettingKey = deviceInfo.GetConfigurationValue(DeviceConfigData.ConfigurationType.IsFirmwareDownloadingSettingKey);
+                manager.totalFirmwareFileSizeSettingKey = deviceInfo.GetConfigurationValue(DeviceConfigData.ConfigurationType.TotalFirmwareFileSizeSettingKey);
+                manager.localCachedFirmwareVersionKey = deviceInfo.GetConfigurationValue(DeviceConfigData.ConfigurationType.LocalCachedFirmwareVersion);
+                instance.Add(deviceInfo.FirmwareID, manager);
             }
 
             return instance[deviceInfo.FirmwareID];
