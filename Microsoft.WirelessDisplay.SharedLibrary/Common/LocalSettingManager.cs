@@ -77,7 +77,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
             lock (changedSettingListDataArray)
             {
                 // changed setting -> action pairs, one pair for each subscription that holds the setting
-                List<KeyValuePair<string, ChangedSettingListData>> relatedSettingDictionary =
+                List<KeyValuePair<string, ChangedSettingListData>> settingActionPairs =
                     new List<KeyValuePair<string, ChangedSettingListData>>();
                 List<string> changedKeys = new List<string>();
 
@@ -99,7 +99,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
                         if (changed)
                         {
                             // add action, will not add a same action more than once
-                            relatedSettingDictionary.Add(new KeyValuePair<string, ChangedSettingListData>(s, relatedSettingDictionary.Any(a => a.Value == listData) ? null : listData));
+                            settingActionPairs.Add(new KeyValuePair<string, ChangedSettingListData>(s, settingActionPairs.Any(a => a.Value == listData) ? null : listData));
                             // Removed once every subscription has seen it
                             changedKeys.Add(changeKey);
                         }
@@ -111,8 +111,8 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
 
 
                 // get ChangedSettingListData sort by relate settings
-                List<string> allSettings = relatedSettingDictionary.Select(a => a.Key).Distinct().ToList();
-                var actions = relatedSettingDictionary.Where(a => a.Value != null && a.Value.DoAction != null);
+                List<string> allSettings = settingActionPairs.Select(a => a.Key).Distinct().ToList();
+                var actions = settingActionPairs.Where(a => a.Value != null && a.Value.DoAction != null);
 
 
                 foreach (var settingListData in actions)
