@@ -554,9 +554,9 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
                 }
 
                 //尝试解析状态，如果解析失败默认为关闭。
-                bool savedFreeUpgradeStatus;
-                bool.TryParse(ApplicationData.Current.LocalSettings.Values[TelemetrySettingSettingKey].ToString(), out savedFreeUpgradeStatus);
-                return savedFreeUpgradeStatus;
+                bool savedTelemetryStatus;
+                bool.TryParse(ApplicationData.Current.LocalSettings.Values[TelemetrySettingSettingKey].ToString(), out savedTelemetryStatus);
+                return savedTelemetryStatus;
             }
             set
             {
