@@ -165,22 +165,22 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Logging
                     }
                     else if (item is Exception)
                     {
-                        Exception iex = item as Exception;
-                        if (iex.Message != null)
+                        Exception exception = item as Exception;
+                        if (exception.Message != null)
                         {
-                            sb.Append(iex.Message + " ");
+                            sb.Append(exception.Message + " ");
                         }
-                        if (iex.StackTrace != null)
+                        if (exception.StackTrace != null)
                         {
-                            sb.Append("stack:" + iex.StackTrace + " ");
+                            sb.Append("stack:" + exception.StackTrace + " ");
                         }
                     }
                     else if (item is IEnumerable<string>)
                     {
-                        IEnumerable<string> iee = item as IEnumerable<string>;
-                        if (iee != null)
+                        IEnumerable<string> strings = item as IEnumerable<string>;
+                        if (strings != null)
                         {
-                            foreach (var single in iee)
+                            foreach (var single in strings)
                             {
                                 if (single != null)
                                 {
