@@ -41,7 +41,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Common
         UpdateSucceedHoldReboot,
 
         /// <summary>
-        /// This state is to indicate that FW has successfully downloaded the package. Original value (999).
+        /// This state is to indicate that FW has successfully downloaded the package.
         /// </summary>
         ReceiviedUpdateImageFile = 999
     }
