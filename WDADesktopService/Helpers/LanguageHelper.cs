@@ -96,12 +96,12 @@ namespace WDADesktopService.Helpers
         }
 
         /// <summary>
-        /// Shifts the low 16 bits right by 10, the value of LANG_SPANISH, leaving the top 6 bits;
+        /// Shifts the low 16 bits right by 10, leaving the top 6 bits;
         /// for 0x0809 this gives 2, the British English sublanguage.
         /// </summary>
         public static int SubLanguageId(int languageId)
         {
-            return ((ushort)languageId >> LANG_SPANISH);
+            return ((ushort)languageId >> 10);
         }
 
         /// <summary>
