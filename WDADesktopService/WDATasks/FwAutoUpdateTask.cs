@@ -70,9 +70,9 @@ namespace WDADesktopService.WDATasks
             base.StopTask();
         }
 
-        private void AutoUpdateOnDeviceStatusChange(Microsoft.WirelessDisplay.SharedLibrary.Helper.DeviceConnectionStatus status)
+        private void AutoUpdateOnDeviceStatusChange(DeviceConnectionStatus status)
         {
-            if (status == Microsoft.WirelessDisplay.SharedLibrary.Helper.DeviceConnectionStatus.Connected)
+            if (status == DeviceConnectionStatus.Connected)
             {
                 AutoUpdate();
             }
@@ -137,8 +137,8 @@ namespace WDADesktopService.WDATasks
                                                 ModernLogging.Info(logFlag, string.Format("EXE takes the ownership, new heartbeat {0}. - Double check", checkHeartbeat2));
 
                                                 // The files checked above, named by this adapter's own configuration
-                                                var firmwareFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(firmwareFileName);
-                                                var signatureFileContent = await Microsoft.WirelessDisplay.SharedLibrary.Helper.FileHelper.GetFileByteContentFromStorageFile(signatureFileName);
+                                                var firmwareFileContent = await FileHelper.GetFileByteContentFromStorageFile(firmwareFileName);
+                                                var signatureFileContent = await FileHelper.GetFileByteContentFromStorageFile(signatureFileName);
                                                 var files = new Dictionary<string, byte[]>
                                                 {
                                                     { firmwareFileName, firmwareFileContent },
@@ -210,22 +210,22 @@ namespace WDADesktopService.WDATasks
                                                     {
                                                         switch (updateResult)
                                                         {
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareUpdateAborted:
+                                                            case DeviceCommunicationErrorType.FirmwareUpdateAborted:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -9);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareIsProcessingLastFirmwareUpdate:
+                                                            case DeviceCommunicationErrorType.FirmwareIsProcessingLastFirmwareUpdate:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -13);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareUpdateError:
+                                                            case DeviceCommunicationErrorType.FirmwareUpdateError:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -5);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.FirmwareUpdateImageContentError:
+                                                            case DeviceCommunicationErrorType.FirmwareUpdateImageContentError:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -1);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.WriteToRamError:
+                                                            case DeviceCommunicationErrorType.WriteToRamError:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", -2);
                                                                 break;
-                                                            case Microsoft.WirelessDisplay.SharedLibrary.Helper.Exceptions.DeviceCommunicationErrorType.HttpServerNotResponse:
+                                                            case DeviceCommunicationErrorType.HttpServerNotResponse:
                                                                 TelemetryDataManager.SetRecordData("FwUpdateResult", 3);
                                                                 break;
                                                             default:
