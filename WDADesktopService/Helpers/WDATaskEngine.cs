@@ -156,13 +156,13 @@ namespace WDADesktopService.Helpers
                     if (LocalSettingManager.GetLocalSettingBool(key))
                     {
                         ModernLogging.Info(logFlagOfEngine, $"Customer enable {key} function, current task is {wdaTaskInfo.WdaTask.Status}.");
-                        if ((System.Threading.Tasks.TaskStatus.Running != wdaTaskInfo.WdaTask.Status) && (System.Threading.Tasks.TaskStatus.Created != wdaTaskInfo.WdaTask.Status))
+                        if ((TaskStatus.Running != wdaTaskInfo.WdaTask.Status) && (TaskStatus.Created != wdaTaskInfo.WdaTask.Status))
                         {
                             ModernLogging.Info(logFlagOfEngine, $"{key} status is neither Running nor Created, create task and start.");
                             wdaTaskInfo.WdaTask = mainWindow.Dispatcher.Invoke(() => Activator.CreateInstance(wdaTaskInfo.WdaTaskType) as WDATask);
                             wdaTaskInfo.WdaTask.StartTask();
                         }
-                        else if (System.Threading.Tasks.TaskStatus.Created == wdaTaskInfo.WdaTask.Status)
+                        else if (TaskStatus.Created == wdaTaskInfo.WdaTask.Status)
                         {
                             ModernLogging.Info(logFlagOfEngine, $"{key} status is created, start task");
                             wdaTaskInfo.WdaTask.StartTask();
@@ -171,7 +171,7 @@ namespace WDADesktopService.Helpers
                     else
                     {
                         ModernLogging.Info(logFlagOfEngine, $"Customer disable {key} function, current task is {wdaTaskInfo.WdaTask.Status}.");
-                        if (System.Threading.Tasks.TaskStatus.Running == wdaTaskInfo.WdaTask.Status)
+                        if (TaskStatus.Running == wdaTaskInfo.WdaTask.Status)
                         {
                             ModernLogging.Info(logFlagOfEngine, $"Stop task {key}");
                             wdaTaskInfo.WdaTask.StopTask();
