@@ -40,7 +40,7 @@ namespace WDADesktopService.WDATasks
             LocalSettingName = "IsKeepAdapterUpToDate";
             autoUpdateDevice = QuickConnectDevice.GetInstance();
 
-            this.fwUploadingTimeoutTimer.Interval = TimeSpan.FromSeconds(300.0);
+            this.fwUploadingTimeoutTimer.Interval = TimeSpan.FromSeconds(Helpers.Constants.FirmwareUploadingTimeoutSeconds);
             this.fwUploadingTimeoutTimer.Tick += OnFirmwareUploadingTimeout;
         }
 
@@ -88,7 +88,7 @@ namespace WDADesktopService.WDATasks
             ModernLogging.Info(logFlag, "AutoUpdate");
 
             QuickConnectDevice.DeviceStatusChangeEvent -= AutoUpdateOnDeviceStatusChange;
-            await Task.Delay(60000);
+            await Task.Delay(Helpers.Constants.FwAutoUpdateSleepingSeconds * 1000);
 
             if (this.Status == TaskStatus.Running)
             {
@@ -126,12 +126,12 @@ namespace WDADesktopService.WDATasks
                                         var checkHeartbeat1 = DateTimeOffset.Now;
                                         ModernLogging.Info(logFlag, string.Format("EXE heartbeat1 {0}, App heartbeat {1}.", checkHeartbeat1, LocalSettingManager.FwManualUpdateHeartbeat));
 
-                                        if ((checkHeartbeat1 - LocalSettingManager.FwManualUpdateHeartbeat).TotalSeconds > 180)
+                                        if ((checkHeartbeat1 - LocalSettingManager.FwManualUpdateHeartbeat).TotalSeconds > Microsoft.WirelessDisplay.SharedLibrary.Common.Constants.FwManualUpdateHeartbeatTimeoutSeconds)
                                         {
                                             var checkHeartbeat2 = DateTimeOffset.Now;
                                             ModernLogging.Info(logFlag, string.Format("EXE heartbeat2 {0}, App heartbeat {1}.", checkHeartbeat2, LocalSettingManager.FwManualUpdateHeartbeat));
 
-                                            if ((checkHeartbeat2 - LocalSettingManager.FwManualUpdateHeartbeat).TotalSeconds > 180)
+                                            if ((checkHeartbeat2 - LocalSettingManager.FwManualUpdateHeartbeat).TotalSeconds > Microsoft.WirelessDisplay.SharedLibrary.Common.Constants.FwManualUpdateHeartbeatTimeoutSeconds)
                                             {
                                                 LocalSettingManager.FwAutoUpdateHeartbeat = checkHeartbeat2;
                                                 ModernLogging.Info(logFlag, string.Format("EXE takes the ownership, new heartbeat {0}. - Double check", checkHeartbeat2));
@@ -166,7 +166,7 @@ namespace WDADesktopService.WDATasks
                                                     var progressState = UpdateProgressState.None;
                                                     while (!this.isFwUploadingTimeout)
                                                     {
-                                                        await Task.Delay(5000);
+                                                        await Task.Delay(Helpers.Constants.FirmwareUpdateStateQuerySeconds * 1000);
                                                         var retrieve = await provider.RetrieveFirmwareUpdateState();
                                                         progressState = (UpdateProgressState)retrieve.State;
                                                         if ((progressState == UpdateProgressState.UpdateSucceedHoldReboot) || (progressState == UpdateProgressState.UpdateFailedDelaySecondTimePrepareReboot))
