@@ -72,7 +72,7 @@ namespace WDADesktopService.WDATasks
             this.quickConnectStateMgr = QuickConnectStateManager.GetInstance();
 
             // timer to reset the isConnecting/isDisconnecting flag
-            ShortcutTimeoutTimer.Interval = TimeSpan.FromSeconds(25);
+            ShortcutTimeoutTimer.Interval = TimeSpan.FromSeconds(Helpers.Constants.ShortcutExecutionTimeoutSeconds);
             ShortcutTimeoutTimer.Tick += ShortcutTimeoutTimer_Tick;
 
             SystemEvents.SessionSwitch += OnSessionSwitch;
@@ -196,7 +196,7 @@ namespace WDADesktopService.WDATasks
                 // reports clear isDisconnecting and leave this wait running.
                 while (this.isConnecting)
                 {
-                    await Task.Delay(500);
+                    await Task.Delay(Helpers.Constants.ShortcutStateCheckMilliseconds);
                 }
 
                 this.ShortcutTimeoutTimer.Stop();
@@ -248,7 +248,7 @@ namespace WDADesktopService.WDATasks
                 // Ends on any report other than Connected, or when the timer ticks.
                 while (this.isDisconnecting)
                 {
-                    await Task.Delay(500);
+                    await Task.Delay(Helpers.Constants.ShortcutStateCheckMilliseconds);
                 }
 
                 this.ShortcutTimeoutTimer.Stop();
@@ -256,7 +256,7 @@ namespace WDADesktopService.WDATasks
             }
 
             // If connected or disconnected successfully, we still give it another 10 seconds to ignore keys.
-            await Task.Delay(10000);
+            await Task.Delay(Helpers.Constants.ShortcutCoolDownSeconds * 1000);
         }
 
         /// <summary>
