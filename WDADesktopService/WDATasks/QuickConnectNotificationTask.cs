@@ -58,7 +58,7 @@ namespace WDADesktopService.WDATasks
             this.quickConnectStateMgr = QuickConnectStateManager.GetInstance();
 
             // timer to confirm out of range.
-            this.confirmOutOfRangeTimer.Interval = TimeSpan.FromSeconds(120);
+            this.confirmOutOfRangeTimer.Interval = TimeSpan.FromSeconds(Constants.BlockNotificationTimerIntervalSeconds);
             this.confirmOutOfRangeTimer.Tick += OnBeaconOutOfRangeTimerTick;
 
             SystemEvents.SessionSwitch += OnSessionSwitch;
