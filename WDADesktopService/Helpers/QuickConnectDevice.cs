@@ -37,7 +37,7 @@ namespace WDADesktopService.Helpers
 
         private QuickConnectDevice()
         {
-            statusCheckTimer.Interval = TimeSpan.FromSeconds(10);
+            statusCheckTimer.Interval = TimeSpan.FromSeconds(Constants.ProjectFailConfirmTimeoutSeconds);
             statusCheckTimer.Tick += OnStatusCheckTimer;
         }
 
