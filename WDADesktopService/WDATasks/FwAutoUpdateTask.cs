@@ -167,8 +167,8 @@ namespace WDADesktopService.WDATasks
                                                     while (!this.isFwUploadingTimeout)
                                                     {
                                                         await Task.Delay(Helpers.Constants.FirmwareUpdateStateQuerySeconds * 1000);
-                                                        var retrieve = await provider.RetrieveFirmwareUpdateState();
-                                                        progressState = (UpdateProgressState)retrieve.State;
+                                                        var updateState = await provider.RetrieveFirmwareUpdateState();
+                                                        progressState = (UpdateProgressState)updateState.State;
                                                         if ((progressState == UpdateProgressState.UpdateSucceedHoldReboot) || (progressState == UpdateProgressState.UpdateFailedDelaySecondTimePrepareReboot))
                                                         {
                                                             ModernLogging.Info(logFlag, string.Format("Fw update complete. fwUploadingTimeoutTimer.Stop. progressState is {0}, updateResult is {1}", progressState, updateResult));
