@@ -86,7 +86,7 @@ namespace WDADesktopService.Helpers
         {
             lock (inUseCountObj)
             {
-                if ((inUseCount) > 0)
+                if (inUseCount > 0)
                 {
                     inUseCount--;
                     if (inUseCount == 0)
@@ -102,7 +102,7 @@ namespace WDADesktopService.Helpers
             lock (inUseCountObj)
             {
                 inUseCount++;
-                if ((inUseCount) > 1)
+                if (inUseCount > 1)
                 {
                     return;
                 }
