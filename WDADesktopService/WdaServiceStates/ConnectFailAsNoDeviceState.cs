@@ -17,7 +17,7 @@ namespace WDADesktopService.WdaServiceStates
             viewModel.Content = LanguageHelper.GetLanguage("IDS_ConnectError");
             viewModel.IsContentVisible = true;
             viewModel.IsContentEmphasizeVisible = false;
-            viewModel.NotificationVisibleSeconds = 5;
+            viewModel.NotificationVisibleSeconds = Constants.NotificationVisibleGeneralIntervalSeconds;
             viewModel.IsMainWindowVisible = true;
             viewModel.IsConnectButtonVisible = false;
             viewModel.IsDismissButtonVisible = false;

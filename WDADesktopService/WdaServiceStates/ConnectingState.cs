@@ -18,7 +18,7 @@ namespace WDADesktopService.WdaServiceStates
             viewModel.IsContentVisible = true;
             viewModel.IsContentEmphasizeVisible = false;
             viewModel.IsProgressBarVisible = true;
-            viewModel.NotificationVisibleSeconds = 60;
+            viewModel.NotificationVisibleSeconds = Constants.NotificationVisibleForConnectingSeconds;
             viewModel.IsMainWindowVisible = true;
             viewModel.IsConnectButtonVisible = false;
             viewModel.IsDismissButtonVisible = false;

@@ -25,7 +25,7 @@ namespace WDADesktopService.WdaServiceStates
             viewModel.IsRebootButtonVisible = true;
             viewModel.IsDismissRebootButtonVisible = true;
 
-            viewModel.NotificationVisibleSeconds = 30;
+            viewModel.NotificationVisibleSeconds = Constants.NotificationVisibleForPendingRebootSeconds;
             viewModel.IsMainWindowVisible = true;
 
             TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", false);

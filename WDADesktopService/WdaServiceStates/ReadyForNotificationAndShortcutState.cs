@@ -22,7 +22,7 @@ namespace WDADesktopService.WdaServiceStates
             viewModel.IsConnectButtonVisible = true;
             viewModel.IsDismissButtonVisible = true;
 
-            viewModel.NotificationVisibleSeconds = 30;
+            viewModel.NotificationVisibleSeconds = Constants.NotificationVisibleForReadyToConnectSeconds;
             viewModel.IsMainWindowVisible = true;
 
             TelemetryDataManager.RecordTime("ActTimeSincePopUpInMiliSeconds", false);
