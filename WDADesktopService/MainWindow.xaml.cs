@@ -46,15 +46,15 @@ namespace WDADesktopService {
             });
             TelemetryDataManager.SetRecordData("AppVersion", OperationSystemHelper.ApplicationVersion);
             LocalSettingManager.SubscribeSettingChanges(new List<string>() { "IsTelemetryPopup" }, OnLocalSettingsChanged);
-            notificationHideTimer.Interval = TimeSpan.FromSeconds(5);
+            notificationHideTimer.Interval = TimeSpan.FromSeconds(Helpers.Constants.NotificationVisibleGeneralIntervalSeconds);
             notificationHideTimer.Tick += HideNotificationTimer_Tick;
             context = new MainWindowViewModel(ref notificationHideTimer);
             context.PropertyChanged += Context_PropertyChanged;
             this.DataContext = context;
-            this.Width = 360;
+            this.Width = Helpers.Constants.NotificationUIWidth;
             Left = SystemParameters.WorkArea.Width - this.Width;
-            this.Height = 152;
-            Top = SystemParameters.WorkArea.Height - this.Height - 8;
+            this.Height = Helpers.Constants.NotificationUIHeight;
+            Top = SystemParameters.WorkArea.Height - this.Height - Helpers.Constants.NotificationMargin;
             InitializeComponent();
             MainGrid.Margin = new Thickness(this.Width, 0, 0, 0);
             await ConfigurationInfoBase.Initialize();
@@ -138,7 +138,7 @@ namespace WDADesktopService {
             context.IsProgressBarVisible = false;
             context.Content = LanguageHelper.GetLanguage("IDS_ConnectLater");
             context.IsOkButtonVisible = true;
-            context.NotificationVisibleSeconds = 10;
+            context.NotificationVisibleSeconds = Helpers.Constants.NotificationVisibleForDismissConfirmSeconds;
             context.IsMainWindowVisible = true;
             context.IsTitleVisible = false;
             context.IsContentVisible = false;
@@ -184,7 +184,7 @@ namespace WDADesktopService {
         }
 
         private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e) {
-            Top = SystemParameters.WorkArea.Height - this.ActualHeight - 8;
+            Top = SystemParameters.WorkArea.Height - this.ActualHeight - Helpers.Constants.NotificationMargin;
         }
 
         private void Window_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
@@ -261,7 +261,7 @@ namespace WDADesktopService {
                     await Task.Delay(500);
                     currentLeftWindowMove = this.Width;
                     Left = SystemParameters.WorkArea.Width - this.Width;
-                    Top = SystemParameters.WorkArea.Height - this.Height - 8;
+                    Top = SystemParameters.WorkArea.Height - this.Height - Helpers.Constants.NotificationMargin;
                     this.Opacity = 1;
                     if (timerShow == null) {
                         timerShow = new DispatcherTimer();
@@ -297,7 +297,7 @@ namespace WDADesktopService {
                 MainGrid.Margin = new Thickness(currentLeftWindowMove, 0, 0, 0);
                 return;
             }
-            if (Left > SystemParameters.WorkArea.Width - this.Width - 8) {
+            if (Left > SystemParameters.WorkArea.Width - this.Width - Helpers.Constants.NotificationMargin) {
                 Left -= 1.5;
                 return;
             }
