@@ -129,18 +129,18 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
             var iResultData = JsonHelper.GetJsonValueByKey<int>(resultCodeDictionary, "ErrorCode");
             CheckErrorCode(iResultData);
 
-            var isSetSuccess = false;
+            var needReboot = false;
             try
             {
-                isSetSuccess = JsonHelper.GetJsonValueByKey<bool>(resultCodeDictionary, "NeedRebootEffective");
+                needReboot = JsonHelper.GetJsonValueByKey<bool>(resultCodeDictionary, "NeedRebootEffective");
                 TelemetryInfo.SendUserAction(TelemetryInfo.FeatureName.Name);
             }
             catch (Exception)
             {
                 LogAndThrowExceptionInDebug("Get response json error: SetDeviceName, response:" + retJsonStr);
-                isSetSuccess = false;
+                needReboot = false;
             }
-            return isSetSuccess;
+            return needReboot;
         }
 
         protected static void LogAndThrowExceptionInDebug(string errorMsg, bool forceThrowError = false)
