@@ -579,7 +579,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
                 ModernLogging.Debug("RetrieveFirmwareUpdateState json error:"+e.Message);
             }
 
-            if(MinFirmwareUpdateProgress > DefaultFirmwareUpdateProgress && returnData.State == 1 && returnData.Progress < MinFirmwareUpdateProgress)
+            if(MinFirmwareUpdateProgress > DefaultFirmwareUpdateProgress && returnData.State == (int)UpdateProgressState.ReceivingUpdateImageFile && returnData.Progress < MinFirmwareUpdateProgress)
             {
                 if(currentFirmwareUploadProgress < MinFirmwareUpdateProgress * 0.5)
                 {
