@@ -238,8 +238,8 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models
         /// <returns>True if an infracast connection, false otherwise</returns>
         public virtual async Task<bool> IsInfracastConnection()
         {
-            var proference = await GetConnectionPreference();
-            if (proference == 0)
+            var preference = await GetConnectionPreference();
+            if (preference == 0)
             {
                 return true;
             }
