@@ -277,10 +277,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Models.Base
 
         public static string GetLastestCheckDeviceID()
         {
-            var firstDeviceId = DeviceIDModelIDMap.Where(a => a.Value == LastestCheckModelID).ToList();
-            if (firstDeviceId.Count > 0)
+            var matchingEntries = DeviceIDModelIDMap.Where(a => a.Value == LastestCheckModelID).ToList();
+            if (matchingEntries.Count > 0)
             {
-                return firstDeviceId.First().Key;
+                return matchingEntries.First().Key;
             }
 
             return null;
