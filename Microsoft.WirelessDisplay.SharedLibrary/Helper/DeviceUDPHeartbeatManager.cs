@@ -74,10 +74,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                     lock (udpListenerLock)
                     {
 
-                        listener = new UdpClient(7238);
+                        listener = new UdpClient(Constants.DeviceDetectUDPPort);
                         isCancelUDPListener = false;
                     }
-                    groupEP = new IPEndPoint(IPAddress.Any, 7238);
+                    groupEP = new IPEndPoint(IPAddress.Any, Constants.DeviceDetectUDPPort);
                     ModernLogging.Debug($"StartUDPListener create succeed mode sourceApp:{sourceApp.ToString()}");
                     break;
                 }
