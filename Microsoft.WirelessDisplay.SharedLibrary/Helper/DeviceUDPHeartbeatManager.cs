@@ -327,21 +327,21 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                     udpJsonData = udpJsonData.Replace("\0", "");
                     try
                     {
-                        foreach (var vR in JsonValue.Parse(udpJsonData).GetObject().GetObject())
+                        foreach (var pair in JsonValue.Parse(udpJsonData).GetObject().GetObject())
                         {
-                            switch (vR.Key)
+                            switch (pair.Key)
                             {
                                 case "DongleName":
-                                    LatestUDPHeartData.DongleName = vR.Value.GetString();
+                                    LatestUDPHeartData.DongleName = pair.Value.GetString();
                                     break;
                                 case "ModelName":
-                                    LatestUDPHeartData.ModelName = vR.Value.GetString();
+                                    LatestUDPHeartData.ModelName = pair.Value.GetString();
                                     break;
                                 case "FirmwareVersion":
-                                    LatestUDPHeartData.FirmwareVersion = vR.Value.GetString();
+                                    LatestUDPHeartData.FirmwareVersion = pair.Value.GetString();
                                     break;
                                 case "IPAddress":
-                                    LatestUDPHeartData.IPAddress = vR.Value.GetString();
+                                    LatestUDPHeartData.IPAddress = pair.Value.GetString();
                                     break;
                             }
                         }
