@@ -90,7 +90,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                     {
                         var timeSecond = UpdateBTBeaconData();
                         DateTime lastestDate = DateTime.Now.AddSeconds(-1 * timeSecond);
-                        CheckTimeout(ref lastestDate, 20, DeviceHeartbeatType.BTBeacon);
+                        CheckTimeout(ref lastestDate, Constants.BeaconOutOfRangeTimeoutSecond, DeviceHeartbeatType.BTBeacon);
                         await Task.Delay(TaskTimerIntervalSecond * 1000);
                     }
                 });
@@ -211,9 +211,9 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                 }
             }
 
-            if (previousBeaconDataDate != timeData && timeSeconds < 20)
+            if (previousBeaconDataDate != timeData && timeSeconds < Constants.BeaconOutOfRangeTimeoutSecond)
             {
-                if (signal > -70)
+                if (signal > Constants.BeaconInRangeDB)
                 {
                     lock (lockData)
                     {
@@ -221,7 +221,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                         timeoutBeaconTimer = DateTime.Now;
                     }
                 }
-                else if (signal < -75)
+                else if (signal < Constants.BeaconOutOfRangeDB)
                 {
                     return 21;
                 }
@@ -283,7 +283,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             }
             else if (checkType == DeviceHeartbeatType.BTBeacon && deviceHeartbeatData.DeviceStatus == DeviceConnectionStatus.ReadyToConnect)
             {
-                if ((DateTime.Now - timeoutBeaconTimer).TotalSeconds > 20)
+                if ((DateTime.Now - timeoutBeaconTimer).TotalSeconds > Constants.BeaconOutOfRangeTimeoutSecond)
                 {
                     deviceHeartbeatData.HeartbeatType = checkType;
                     deviceHeartbeatData.HDMIActiveStatus = false;
