@@ -88,7 +88,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                     if (fileContent == null || (config.IsSupportSignature() && signatureContent == null))
                     {
                         haveException = true;
-                        this.SetUpdateError(-5);
+                        this.SetUpdateError((int)DeviceCommunicationErrorType.FirmwareUpdateError);
                         this.SetTaskStatus("Completed");
                         this.DeleteDownloadFile();
                     }
@@ -116,7 +116,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                 DeviceCommunicationErrorType updateError = DeviceCommunicationErrorType.InvalidErrorType;
                 if (!haveException)
                 {
-                    UpdateProgresEvent?.Invoke(0, 999);
+                    UpdateProgresEvent?.Invoke(0, (int)UpdateProgressState.ReceiviedUpdateImageFile);
                     while (!stopRetrieve)
                     {
                         var updateInfo = await this.deviceProvider.RetrieveFirmwareUpdateState();
@@ -132,7 +132,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                         {
                             haveException = true;
                             updateError = (DeviceCommunicationErrorType)updateInfo.ErrorCode;
-                            if (updateInfo.ErrorCode == -1)
+                            if (updateInfo.ErrorCode == (int)DeviceCommunicationErrorType.FirmwareUpdateImageContentError)
                             {
                                 this.DeleteDownloadFile();
                             }
@@ -144,10 +144,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
 
                         switch (updateInfo.State)
                         {
-                            case 4:
+                            case (int)UpdateProgressState.UpdateSucceedDelaySecondTimePrepareReboot:
                                 stopRetrieve = true;
                                 break;
-                            case 5:
+                            case (int)UpdateProgressState.UpdateFailedDelaySecondTimePrepareReboot:
                                 stopRetrieve = true;
                                 break;
                             default:
@@ -206,7 +206,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             catch (DeviceCommunicationException)
             {
                 this.SetTaskStatus("Completed");
-                this.SetUpdateError(-102);
+                this.SetUpdateError((int)DeviceCommunicationErrorType.HttpServerNotResponse);
                 haveException = true;
             }
             catch (Exception e)
@@ -231,7 +231,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
 
             if (haveException && this.UpdateProgresEvent != null)
             {
-                this.UpdateProgresEvent.Invoke(0, 999);
+                this.UpdateProgresEvent.Invoke(0, (int)UpdateProgressState.ReceiviedUpdateImageFile);
             }
 
             if (stopRetrieve && !haveException)
