@@ -118,10 +118,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
                         if (jsonResult.Value.ValueType == JsonValueType.Array)
                         {
                             var arrayObject = jsonResult.Value.GetArray();
-                            foreach (var item2 in arrayObject)
+                            foreach (var arrayItem in arrayObject)
                             {
                                 var list = new List<KeyValuePair<string, string>>();
-                                foreach (var kvp in item2.GetObject().ToList())
+                                foreach (var kvp in arrayItem.GetObject().ToList())
                                 {
                                     list.Add(new KeyValuePair<string, string>(kvp.Key, kvp.Value.ValueType == JsonValueType.String ? kvp.Value.GetString() : kvp.Value.Stringify()));
                                 }
