@@ -337,7 +337,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             {
                 // Allow background task download firmware file.
                 if (!isRunInBackgroundTask &&
-                    (DateTime.Now - LocalSettingManager.FWUpdateBackgroundTaskHeartbeat.Date).TotalHours > 120)
+                    (DateTime.Now - LocalSettingManager.FWUpdateBackgroundTaskHeartbeat.Date).TotalHours > Constants.FWUpdateBackgroundTaskOfflineHours)
                 {
                     this.BeginDownloadFirmware(isUnfinishedDownloadDiscarded);
                 }
