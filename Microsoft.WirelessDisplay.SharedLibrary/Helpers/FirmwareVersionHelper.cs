@@ -50,12 +50,12 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
         {
             get
             {
-                string learnMoreURL = LocalSettingManager.GetVersionUrl(currentDeviceType);
+                string url = LocalSettingManager.GetVersionUrl(currentDeviceType);
                 DeviceConfigData deviceConfig = ConfigurationInfoBase.GetConfigByVersionType(currentDeviceType);
-                learnMoreURL = string.IsNullOrWhiteSpace(learnMoreURL)
+                url = string.IsNullOrWhiteSpace(url)
                     ? deviceConfig.GetConfigurationValue(DeviceConfigData.ConfigurationType.ProductVerServerURL)
-                    : learnMoreURL;
-                return learnMoreURL;
+                    : url;
+                return url;
             }
         }
 
@@ -66,11 +66,11 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
         {
             get
             {
-                string learnMoreURL = LocalSettingManager.GetFwPackageDownloadUrl(currentDeviceType);
+                string url = LocalSettingManager.GetFwPackageDownloadUrl(currentDeviceType);
                 DeviceConfigData deviceConfig = ConfigurationInfoBase.GetConfigByVersionType(currentDeviceType);
-                learnMoreURL = string.IsNullOrWhiteSpace(learnMoreURL) ?
-                    deviceConfig.GetConfigurationValue(DeviceConfigData.ConfigurationType.ProductDownloadFirmwareServerURL) : learnMoreURL;
-                return learnMoreURL;
+                url = string.IsNullOrWhiteSpace(url) ?
+                    deviceConfig.GetConfigurationValue(DeviceConfigData.ConfigurationType.ProductDownloadFirmwareServerURL) : url;
+                return url;
             }
         }
 
@@ -81,11 +81,11 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
         {
             get
             {
-                string learnMoreURL = LocalSettingManager.GetFwSignatureDownloadUrl(currentDeviceType);
+                string url = LocalSettingManager.GetFwSignatureDownloadUrl(currentDeviceType);
                 DeviceConfigData deviceConfig = ConfigurationInfoBase.GetConfigByVersionType(currentDeviceType);
-                learnMoreURL = string.IsNullOrWhiteSpace(learnMoreURL) ?
-                    deviceConfig.GetConfigurationValue(DeviceConfigData.ConfigurationType.ProductDownloadSignatureServerURL) : learnMoreURL;
-                return learnMoreURL;
+                url = string.IsNullOrWhiteSpace(url) ?
+                    deviceConfig.GetConfigurationValue(DeviceConfigData.ConfigurationType.ProductDownloadSignatureServerURL) : url;
+                return url;
             }
         }
         public static FirmwareVersionHelper GetInstance(string deviceType)
