@@ -288,10 +288,9 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                                          localFirmwareCachedVersion;
 
             string dongleVersion = string.IsNullOrWhiteSpace(deviceVersion) ? EmptyVersion : deviceVersion;
-            string versionHelperInfoLatestFirmwareVersion = this.versionHelperInfo.LatestFirmwareVersion;
-            string cloudVersion = string.IsNullOrWhiteSpace(versionHelperInfoLatestFirmwareVersion) ?
+            string cloudVersion = string.IsNullOrWhiteSpace(this.versionHelperInfo.LatestFirmwareVersion) ?
                                   EmptyVersion :
-                                  versionHelperInfoLatestFirmwareVersion;
+                                  this.versionHelperInfo.LatestFirmwareVersion;
 
             // Discard an unfinished download when a newer version is in the cloud; the download then starts anew.
             bool isUnfinishedDownloadDiscarded = false;
@@ -374,10 +373,8 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             await this.readFileLock.WaitAsync();
             try
             {
-                XmlDocument xmlDoc = new XmlDocument();
-
                 // Read file from website.
-                xmlDoc = await XmlDocument.LoadFromUriAsync(new Uri(this.VerServerURL));
+                XmlDocument xmlDoc = await XmlDocument.LoadFromUriAsync(new Uri(this.VerServerURL));
 
                 if (xmlDoc is not null)
                 {
