@@ -16,13 +16,13 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                 var source = Version.TryParse(sourceVersion, out var version)
                     ? version
                     : new Version(0, 0, 0, 0);
-                if (Version.TryParse(targetVersion, out var eqVersion))
+                if (Version.TryParse(targetVersion, out var target))
                 {
-                    if (source.Major < eqVersion.Major ||
-                        (source.Major == eqVersion.Major && source.Minor < eqVersion.Minor) ||
-                        (source.Major == eqVersion.Major &&
-                         source.Minor == eqVersion.Minor &&
-                         (source.Build < eqVersion.Build || source.Build == eqVersion.Build & (source.Revision < eqVersion.Revision || source.Revision == eqVersion.Revision & isIncludeEqual))))
+                    if (source.Major < target.Major ||
+                        (source.Major == target.Major && source.Minor < target.Minor) ||
+                        (source.Major == target.Major &&
+                         source.Minor == target.Minor &&
+                         (source.Build < target.Build || source.Build == target.Build & (source.Revision < target.Revision || source.Revision == target.Revision & isIncludeEqual))))
                     {
                         result = true;
                     }
