@@ -76,7 +76,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
 
             try
             {
-                StartupTask login = await StartupTask.GetAsync("WDADesktopService");
+                await StartupTask.GetAsync("WDADesktopService");
                 isSupportFullTrustProcess = true;
             }
             catch (Exception)
@@ -90,8 +90,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
         {
             get
             {
-                var type = CurrentDeviceFamily;
-                switch (type)
+                switch (CurrentDeviceFamily)
                 {
                     case DeviceFamily.Tablet:
                     case DeviceFamily.Desktop:
