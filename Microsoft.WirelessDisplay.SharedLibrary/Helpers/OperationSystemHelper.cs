@@ -43,10 +43,10 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             var v4 = pc & 0x000000000000FFFFL;
             SystemVersion = $"{v1}.{v2}.{v3}.{v4}";
 
-            var systemInfo = Package.Current;
-            SystemArchitecture = systemInfo.Id.Architecture.ToString();
-            ApplicationName = systemInfo.DisplayName;
-            var version = systemInfo.Id.Version;
+            var package = Package.Current;
+            SystemArchitecture = package.Id.Architecture.ToString();
+            ApplicationName = package.DisplayName;
+            var version = package.Id.Version;
             ApplicationVersion = $"{version.Major}.{version.Minor}.{version.Build}.{version.Revision}";
 
             var deviceInfo = new EasClientDeviceInformation();
