@@ -75,21 +75,21 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
 
         public static bool IsInternetConnected()
         {
-            var IsInterCon = false;
+            var isConnected = false;
             try
             {
                 var profile = NetworkInformation.GetInternetConnectionProfile();
 
                 if (profile != null && profile.GetNetworkConnectivityLevel() == NetworkConnectivityLevel.InternetAccess)
                 {
-                    IsInterCon = true;
+                    isConnected = true;
                 }
             }
             catch (Exception e)
             {
                 ModernLogging.Error("IsInternetConnected:", e);
             }
-            return IsInterCon;
+            return isConnected;
         }
 
 
@@ -112,9 +112,9 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                 {
                     try
                     {
-                        var deviceVersion = LocalSettingManager.GetVersionUrl(version.Value);
-                        deviceVersions.Add(await DownloadVersionByType(version.Value, deviceVersion, LocalSettingManager.GetCachedVersionFile(version.Value), LocalSettingManager.GetReleaseDescriptionFile(version.Value)));
-                        ModernLogging.Debug("Download version xml url:", deviceVersion);
+                        var versionUrl = LocalSettingManager.GetVersionUrl(version.Value);
+                        deviceVersions.Add(await DownloadVersionByType(version.Value, versionUrl, LocalSettingManager.GetCachedVersionFile(version.Value), LocalSettingManager.GetReleaseDescriptionFile(version.Value)));
+                        ModernLogging.Debug("Download version xml url:", versionUrl);
                     }
                     catch (Exception e)
                     {
