@@ -146,13 +146,13 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                 version.Size = doc.SelectSingleNode(XmlFirmwarePackageSizePath).InnerText;
                 version.ReleaseDate = doc.SelectSingleNode(XmlFirmwareReleaseDatePath).InnerText;
                 var releaseNodes = doc.SelectNodes(FirmwareReleasePath);
-                var right = System.Globalization.CultureInfo.CurrentUICulture;
+                var uiCulture = System.Globalization.CultureInfo.CurrentUICulture;
                 try
                 {
                     foreach (XmlElement r in releaseNodes)
                     {
                         var releaseLanguage = new System.Globalization.CultureInfo(r.GetAttributeNode(FirmwareReleaseLanguageKey).Value);
-                        if (releaseLanguage.Equals(right) || releaseLanguage.Parent.Equals(right) || releaseLanguage.Equals(right.Parent))
+                        if (releaseLanguage.Equals(uiCulture) || releaseLanguage.Parent.Equals(uiCulture) || releaseLanguage.Equals(uiCulture.Parent))
                         {
                             releaseDescription = r.InnerText;
                             break;
@@ -208,7 +208,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             return version;
         }
 
-        private static async Task DownloadVersionDetailByType(DeviceVersionModel deviceType, string url, string saveFileName)
+        private static async Task DownloadVersionDetailByType(DeviceVersionModel deviceVersion, string url, string saveFileName)
         {
             var httpClient = new HttpClient();
             var response = (await httpClient.GetAsync(url));
@@ -227,7 +227,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                 htmlFile = null;
             }
 
-            if (htmlFile == null || DeviceNewestVersion.FirstOrDefault(a => a.DeviceType.Equals(deviceType.DeviceType, StringComparison.CurrentCultureIgnoreCase) && a.NewestVersion == deviceType.NewestVersion) == null)
+            if (htmlFile == null || DeviceNewestVersion.FirstOrDefault(a => a.DeviceType.Equals(deviceVersion.DeviceType, StringComparison.CurrentCultureIgnoreCase) && a.NewestVersion == deviceVersion.NewestVersion) == null)
             {
                 if (htmlFile != null)
                 {
