@@ -134,10 +134,9 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
             var httpClient = new HttpClient();
             var response = (await httpClient.GetAsync(versionUrl));
             var fileContent = await response.Content.ReadAsStringAsync();
-            var xmlContent = fileContent;
 
             var doc = new XmlDocument();
-            doc.LoadXml(xmlContent);
+            doc.LoadXml(fileContent);
 
             string releaseDescription = null;
             if (doc != null)
