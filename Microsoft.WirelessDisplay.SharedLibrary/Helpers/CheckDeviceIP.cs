@@ -119,7 +119,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helpers
                     {
                         if (!isStopSearch && DeviceIpAddress == null)
                         {
-                            var url = $@"{mode.ToString()}://{checkIp}{j.ToString(System.Globalization.CultureInfo.InvariantCulture)}/cgi-bin/msupload.sh?Action=GetDeviceName";
+                            var url = $@"{mode.ToString()}://{checkIp}{j.ToString(CultureInfo.InvariantCulture)}/cgi-bin/msupload.sh?Action=GetDeviceName";
                             CheckConnect(url, checkIp + j.ToString(CultureInfo.InvariantCulture), mode, loopState);
                         }
                     });
