@@ -76,7 +76,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
             {
                 while (true)
                 {
-                    CheckTimeout(ref timeoutUDPTimer, 10, DeviceHeartbeatType.UDP);
+                    CheckTimeout(ref timeoutUDPTimer, DeviceUDPHeartbeatManager.UDPTimeoutSecond, DeviceHeartbeatType.UDP);
                     await Task.Delay(TaskTimerIntervalSecond * 1000);
                 }
             });
@@ -205,7 +205,7 @@ namespace Microsoft.WirelessDisplay.SharedLibrary.Helper
 
             if (deviceHeartbeatData.HeartbeatType == DeviceHeartbeatType.UDP && deviceHeartbeatData.DeviceStatus == DeviceConnectionStatus.Connected)
             {
-                if ((DateTime.Now - deviceHeartbeatData.HeartbeatTime).TotalSeconds < 10)
+                if ((DateTime.Now - deviceHeartbeatData.HeartbeatTime).TotalSeconds < DeviceUDPHeartbeatManager.UDPTimeoutSecond)
                 {
                     return 0;
                 }
